@@ -9,7 +9,7 @@ namespace GarlaFen
     /// </summary>
     public abstract class IConfigVariable
     {
-        protected object _id;
+        protected int _id;
         protected string _group;
         protected ConfigVariableType _type;
         protected long _min;
@@ -27,7 +27,7 @@ namespace GarlaFen
             }
         }
 
-        public object ID
+        public int ID
         {
             get
             {

@@ -97,6 +97,21 @@ namespace GarlaFen
 
 		#endregion
 
+		/// <summary>
+		/// The session the reader writes to is its newest one.
+		/// </summary>
+		public override object CurrentFileID()
+		{
+			ReaderFile[] files = GetFileList();
+			if (files.Length == 0)
+				return null;
+			ReaderFile current = files[0];
+			foreach (ReaderFile f in files)
+				if (f.CreatedDate > current.CreatedDate)
+					current = f;
+			return current.ID;
+		}
+
 		#region File Listing
 		/// <summary>
 		/// Sends the NUL,'f','l' listing request and parses every reply packet that begins with
@@ -169,7 +184,7 @@ namespace GarlaFen
 		/// </summary>
 		private int parse_filelisting_tag(List<byte> rx, out ReaderFile f)
 		{
-			f = null;
+			f = new ReaderFile();
 			if (rx.Count < 44)
 				//full message is incomplete
 				return -1;
@@ -215,7 +230,7 @@ namespace GarlaFen
 		/// </summary>
 		private int parse_filelisting_dorlavia_tag(List<byte> rx, out ReaderFile f)
 		{
-			f = null;
+			f = new ReaderFile();
 			if (rx.Count < 12)
 				//full message is incomplete
 				return -1;
@@ -641,6 +656,15 @@ namespace GarlaFen
         public virtual bool CanCompareSessions
         {
             get { return true; }
+        }
+
+        /// <summary>
+        /// The reader compares its reads against the uploaded names file itself, so a session can
+        /// be compared when that file is on the reader.
+        /// </summary>
+        public virtual bool CompareSession(object file_id, CompareAction alert)
+        {
+            return CanCompareSessions && file_id as string == "names.txt";
         }
 
         /// <summary>

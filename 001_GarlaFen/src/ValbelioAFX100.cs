@@ -244,6 +244,13 @@ namespace GarlaFen
         /// <summary>
         /// Similar to GetVariable
         /// </summary>
+        public string GroupName(string group_id)
+        {
+            if (group_names != null && group_names.ContainsKey(group_id))
+                return group_names[group_id];
+            return null;
+        }
+
         public bool SetVariable(IConfigVariable var)
         {
             string response;

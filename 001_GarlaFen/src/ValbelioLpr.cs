@@ -8,7 +8,7 @@ using System.Windows.Forms;
 using System.Text.RegularExpressions;
 using System.Diagnostics;
 using System.Threading;
-using USBClass;
+using Util;
 using HIDBootLoader;
 using System.Net.Sockets;
 
