@@ -632,6 +632,7 @@ namespace GarlaFen
                 {
                     if (rx.StartsWith("OK"))
                     {
+                        var.Value = rx.Trim().Remove(0, 3).Trim(new char[] { ')' });
                         return true;
                     }
                 }
