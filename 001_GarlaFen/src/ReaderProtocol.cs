@@ -318,7 +318,7 @@ namespace GarlaFen
                             if ((rfid & 0x8000000000000000) > 0)
                             {
                                 // Animal bit is set, IDX format.
-                                return string.Format("A {0:d5} {1:d1} {2:d3} {3:d12}", (rfid >> 49) & 0x3FFF, (rfid >> 48) & 1, CCode, ID);
+                                return string.Format("A {0:d5} {1:d1} {2:d4} {3:d12}", (rfid >> 49) & 0x3FFF, (rfid >> 48) & 1, CCode, ID);
                             }
                             else
                             {
@@ -350,9 +350,9 @@ namespace GarlaFen
                     // The arguments are already three-character strings, so D3 does not pad them.
                     return string.Format("AVID*{0:D3}*{1:D3}*{2:D3}", avid.Substring(0, 3), avid.Substring(3, 3), avid.Substring(6, 3));
                 case eTagType.eTagType_TRV:
-                    // Prints bits 48 to 55 as two hex digits, then bits 16 to 31 and 0 to 15 as
+                    // Prints bits 32 to 39 as two hex digits, then bits 16 to 31 and 0 to 15 as
                     // four-digit groups.
-                    return string.Format("TR {0:X2}-{1:X4}-{2:X4}", (byte)(rfid >> 48), (UInt16)((rfid >> 16) & 0xFFFF), (UInt16)(rfid & 0xFFFF)).ToUpper();
+                    return string.Format("TR {0:X2}-{1:X4}-{2:X4}", (byte)(rfid >> 32), (UInt16)((rfid >> 16) & 0xFFFF), (UInt16)(rfid & 0xFFFF)).ToUpper();
             }
             // Types not listed print as an empty string.
             return string.Empty;
