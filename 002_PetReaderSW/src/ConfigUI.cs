@@ -57,26 +57,26 @@ namespace PetReader_SW
             Control input = null;
             switch (var.Type)
             {
-                case ConfigVariableType.Bool:
+                case ConfigVariableType.Boolean:
                     input = new LabeledCheck();
                     ((LabeledCheck)input).Value = var.Value;
                     ((LabeledCheck)input).ValueChanged += cbox_CheckedChanged;
                     break;
                 // The three integer kinds share one text box; their different ranges come only
                 // from Variable.Min and Max in the handler.
-                case ConfigVariableType.Uint8:  //fall through to Int32
-                case ConfigVariableType.Int8:   //
-                case ConfigVariableType.Int32:  //
+                case ConfigVariableType.Byte:   //fall through to Long
+                case ConfigVariableType.Short:  //
+                case ConfigVariableType.Long:   //
                     input = new LabeledBox();
                     ((LabeledBox)input).Value = var.Value;
                     ((LabeledBox)input).ValueChanged += numberBox_ValueChanged;
                     break;
-                case ConfigVariableType.ByteArr:
+                case ConfigVariableType.ByteArray:
                     input = new LabeledBox();
                     ((LabeledBox)input).Value = var.Value;
                     ((LabeledBox)input).ValueChanged += byteArrBox_ValueChanged;
                     break;
-                case ConfigVariableType.OptionList:
+                case ConfigVariableType.Enumerate:
                     input = new LabeledComBox();
                     foreach (KeyValuePair<int, string> KVP in var.Options)
                     {
@@ -90,12 +90,12 @@ namespace PetReader_SW
                     }
                     ((LabeledComBox)input).ValueChanged += combox_SelectedIndexChanged;
                     break;
-                case ConfigVariableType.NullTermString:
+                case ConfigVariableType.String:
                     input = new LabeledBox();
                     ((LabeledBox)input).Value = var.Value.Trim('"');
                     ((LabeledBox)input).ValueChanged += stringBox_ValueChanged;
                     break;
-                case ConfigVariableType.IP4:
+                case ConfigVariableType.MACAddress:
                     input = new LabeledMaskBox();
                     ((LabeledMaskBox)input).Value = var.Value;
                     ((LabeledMaskBox)input).ValueChanged += maskedBox_ValueChanged;

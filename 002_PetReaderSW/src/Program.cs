@@ -18,9 +18,9 @@ namespace PetReader_SW
         [STAThread]
         static void Main()
         {
-            // SetProcessDPIAware exists in user32 only from major version 6, so this check keeps
-            // older Windows from calling a missing entry point.
-            if(Environment.OSVersion.Version.Major >= 6)
+            // SetProcessDPIAware exists in user32 only on Windows from major version 6, so this check
+            // keeps older Windows and other systems from calling a missing entry point.
+            if(Environment.OSVersion.Platform == PlatformID.Win32NT && Environment.OSVersion.Version.Major >= 6)
             {
                 SetProcessDPIAware();
             }

@@ -249,8 +249,8 @@ namespace PetReader_SW
         ReaderProtocol find_device_on_link(IReaderConnection connection)
         {
             var devices = new ReaderProtocol[]{ 
-                    new AllflexGprPlus(), 
-                    new AllflexAFX100() 
+                    new ValbelioGprPlus(), 
+                    new ValbelioAFX100() 
                 };
             foreach (var dev in devices)
             {
@@ -278,7 +278,7 @@ namespace PetReader_SW
             }
 
             //Load Settings and Options
-            if (device is IReaderConfig && !(device is AllflexAFX100))
+            if (device is IReaderConfig && !(device is ValbelioAFX100))
             {
                 connection_message(Resource_Labels.RetrievingConfiguration);
                 ((IReaderConfig)device).GetVariables();

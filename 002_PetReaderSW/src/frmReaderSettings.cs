@@ -395,7 +395,7 @@ namespace PetReader_SW
                 if (x.Variable.ID != 0)
                 {
                     var value = ((IVariableControl)x.InputControl).Value;
-                    if (x.Variable.Type == ConfigVariableType.ASCII)
+                    if (x.Variable.Type == ConfigVariableType.String)
                     {
                         value = "\"" + value + "\"";
                     }
@@ -513,7 +513,7 @@ namespace PetReader_SW
                 if (x.Variable.ID != 0)
                 {
                     var value = ((IVariableControl)x.InputControl).Value;
-                    if (x.Variable.Type == ConfigVariableType.ASCII)
+                    if (x.Variable.Type == ConfigVariableType.String)
                     {
                         value = "\"" + value + "\"";
                     }

@@ -1,0 +1,133 @@
+using System;
+using System.Diagnostics;
+using System.Threading;
+using System.Windows.Forms;
+using GarlaFen;
+using PetReader_SW;
+using PetReader_SW.Properties;
+using Xunit;
+
+namespace Tests
+{
+	/// <summary>
+	/// A simulated GPR+ and AFX-100 whose clocks are off, started before the program first lists the
+	/// ports (Mono reads its registry once per process).
+	/// </summary>
+	public sealed class AppReaders : IDisposable
+	{
+		public readonly SimulatedReader Gpr = new SimulatedReader("gprplus", "COM241");
+		public readonly SimulatedReader Afx = new SimulatedReader("afx100", "COM242");
+
+		public AppReaders()
+		{
+			foreach (ReaderProtocol reader in new ReaderProtocol[] { new ValbelioGprPlus(), new ValbelioAFX100() })
+			{
+				ReaderCom link = new ReaderCom(reader is ValbelioGprPlus ? "COM241" : "COM242", 9600);
+				Assert.True(link.Open() && reader.Connect(link));
+				((IReaderClock)reader).SetClock(new DateTime(2001, 1, 1));
+				reader.Disconnect();
+			}
+			Settings.Default.Application_Update = Update_freq.Update_Never;
+			Settings.Default.APP_sync_clock = true;
+		}
+
+		public void Dispose()
+		{
+			Gpr.Dispose();
+			Afx.Dispose();
+		}
+	}
+
+	public class AppTests : IClassFixture<AppReaders>
+	{
+		readonly AppReaders readers;
+
+		public AppTests(AppReaders readers)
+		{
+			this.readers = readers;
+		}
+
+		static T Find<T>(Form form, string name) where T : Control
+		{
+			return (T)form.Controls.Find(name, true)[0];
+		}
+
+		static void WaitFor(Func<bool> done)
+		{
+			Stopwatch watch = Stopwatch.StartNew();
+			while (!done() && watch.ElapsedMilliseconds < 30000)
+			{
+				Application.DoEvents();
+				Thread.Sleep(20);
+			}
+			Assert.True(done());
+		}
+
+		static frmMain Open(string language)
+		{
+			Settings.Default.Language = language;
+			Settings.Default.Save();
+			frmMain form = new frmMain();
+			form.Show();
+			return form;
+		}
+
+		// J1: the main window opens in the saved language.
+		[Fact]
+		public void J1_OpensInTheSavedLanguage()
+		{
+			using (frmMain form = Open("fr"))
+			{
+				Assert.Equal("Connecter", Find<Button>(form, "btnConnect").Text);
+			}
+		}
+
+		// J2: each listed reader is tested, shown as active with its clock set; a port with no reader fails.
+		[Fact]
+		public void J2_ConnectsListedReadersAndSetsTheirClock()
+		{
+			using (frmMain form = Open("en"))
+			{
+				ComboBox ports = Find<ComboBox>(form, "cmbPorts");
+				Label active = Find<Label>(form, "lblReader");
+				TextBox status = Find<TextBox>(form, "txtStatus");
+				foreach (Type type in new[] { typeof(ValbelioGprPlus), typeof(ValbelioAFX100) })
+				{
+					string port = type == typeof(ValbelioGprPlus) ? "COM241" : "COM242";
+					ports.SelectedItem = port;
+					Assert.Equal(port, ports.SelectedItem);
+					Find<Button>(form, "btnConnect").PerformClick();
+					WaitFor(() => active.Text.Contains("(" + port + ")"));
+					ReaderProtocol reader = ReaderManager.Instance.ActiveDevice;
+					Assert.IsType(type, reader);
+					DateTime clock = DateTime.MinValue;
+					Assert.True(((IReaderClock)reader).GetClock(ref clock));
+					Assert.True(Math.Abs((clock - DateTime.Now).TotalMinutes) < 2);
+					Assert.Contains("Testing " + port, status.Text);
+					Find<Button>(form, "btnDisconnect").PerformClick();
+					Assert.Null(ReaderManager.Instance.ActiveDevice);
+				}
+				readers.Gpr.Kill();
+				ports.SelectedItem = "COM241";
+				Find<Button>(form, "btnConnect").PerformClick();
+				WaitFor(() => status.Text.Contains(LangManager.GetLabel("msgNotConnected")));
+				Assert.Contains(Resource_Labels.ConnectionBusy, status.Text);
+				Assert.Equal(LangManager.GetLabel("lblReader.Text"), active.Text);
+			}
+		}
+
+		// J8: a language switch changes the window's texts and is saved.
+		[Fact]
+		public void J8_LanguageSwitchChangesTextsAndIsSaved()
+		{
+			using (frmMain form = Open("en"))
+			{
+				Assert.Equal("No reader connected", Find<Label>(form, "lblReader").Text);
+				Find<ComboBox>(form, "cmbLanguage").SelectedIndex = 2;
+				Assert.Equal("Ningún lector conectado", Find<Label>(form, "lblReader").Text);
+				Settings.Default.Reload();
+				Assert.Equal("es", Settings.Default.Language);
+			}
+		}
+	}
+}
