@@ -367,8 +367,8 @@ namespace GarlaFen
 				return false;
 			char[] seperators = { ':', ' ', '.', '(', ')' };
 			string[] parts = reply.Split(seperators);
-			// Converts a 12-hour reply to 24 hours: 3 PM becomes 15 and 12 PM stays 12; 12 AM is
-			// not changed to 0.
+			// Converts a 12-hour reply to 24 hours: 3 PM becomes 15, 12 PM stays 12 and 12 AM
+			// becomes 0.
 			if (parts[3].Contains("PM"))
 			{
 				int time = int.Parse(parts[1]);
@@ -377,6 +377,8 @@ namespace GarlaFen
 					time = 12;
 				parts[1] = time.ToString();
 			}
+			else if (parts[1] == "12")
+				parts[1] = "0";
 			// Keeps the two seconds digits, dropping any AM/PM suffix.
 			parts[3] = parts[3].Substring(0, 2);
 			dt = new DateTime(int.Parse(parts[6]), int.Parse(parts[5]), int.Parse(parts[4]),

@@ -181,7 +181,7 @@ namespace GarlaFen
                         return false;
                     }
                     // Removes the first 3 characters ("OK ") and any trailing ')' from the reply.
-                    var.Value = response.Remove(0, 3).Trim(new[] { ')' });
+                    var.Value = response.Trim().Remove(0, 3).Trim(new[] { ')' });
                     return true;
                 }
             }

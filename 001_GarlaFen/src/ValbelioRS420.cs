@@ -410,9 +410,7 @@ namespace GarlaFen
             }
             else if (value.Contains("por"))
             {
-                // Portuguese returns "pr", but SetLanguage maps only "pt". Passing "pr" back sends
-                // the variable unchanged.
-                language = "pr";
+                language = "pt";
             }
             else
             {
