@@ -38,6 +38,7 @@ namespace Tests
 		}
 	}
 
+	[Collection("App")]
 	public class AppTests : IClassFixture<AppReaders>
 	{
 		readonly AppReaders readers;
