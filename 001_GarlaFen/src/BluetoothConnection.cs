@@ -358,6 +358,7 @@ namespace GarlaFen
 						}
 					}
 				}
+				prtKey.Close();
 				// The sort is by string, so "COM10" comes before "COM2".
 				listPort.Sort();
 			}

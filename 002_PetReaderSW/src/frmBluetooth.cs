@@ -246,6 +246,7 @@ namespace PetReader_SW
                     {
                         // return error
                         e.Result = 1;
+                        break;
                     }
                     else if (!BlueToothClass.Connect(_address))
                     {

@@ -247,7 +247,7 @@ namespace PetReader_SW
             ((IReaderBluetooth)reader).BluetoothReset();
 
             // remember partner
-            if (_knownDeviceList.ContainsKey(selectedDevice.SubItems[columnDeviceAddress.Index].Text))
+            if (KnownDeviceList.ContainsKey(selectedDevice.SubItems[columnDeviceAddress.Index].Text))
             {
                 // A stored name is kept when the row shows "Unknown", so a scan without a name
                 // does not erase it; a new address is added with whatever name is shown.
