@@ -10,8 +10,7 @@ using Xunit;
 namespace Tests
 {
 	/// <summary>
-	/// A simulated GPR+ and AFX-100 whose clocks are off, started before the program first lists the
-	/// ports (Mono reads its registry once per process).
+	/// A simulated GPR+ and AFX-100 whose clocks are off.
 	/// </summary>
 	public sealed class AppReaders : IDisposable
 	{

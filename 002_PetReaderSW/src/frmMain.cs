@@ -30,7 +30,7 @@ namespace PetReader_SW
             manager.ConnectionError += manager_Status;
             manager.ConnectionResult += manager_ConnectionResult;
             manager.ActiveDeviceChange += manager_ActiveDeviceChange;
-            FormClosed += (s, e) =>
+            Disposed += (s, e) =>
             {
                 manager.ConnectionMessage -= manager_Status;
                 manager.ConnectionError -= manager_Status;
