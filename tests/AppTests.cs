@@ -10,12 +10,14 @@ using Xunit;
 namespace Tests
 {
 	/// <summary>
-	/// A simulated GPR+ and AFX-100 whose clocks are off.
+	/// A simulated GPR+ and AFX-100 whose clocks are off, and a GPR+ and AFX-100 on USB ports.
 	/// </summary>
 	public sealed class AppReaders : IDisposable
 	{
 		public readonly SimulatedReader Gpr = new SimulatedReader("gprplus", "COM241");
 		public readonly SimulatedReader Afx = new SimulatedReader("afx100", "COM242");
+		public readonly SimulatedReader GprUsb = new SimulatedReader("gprplus", "COM300", null, null, "--usb");
+		public readonly SimulatedReader AfxUsb = new SimulatedReader("afx100", "COM301", null, null, "--usb");
 
 		public AppReaders()
 		{
@@ -34,11 +36,19 @@ namespace Tests
 		{
 			Gpr.Dispose();
 			Afx.Dispose();
+			GprUsb.Dispose();
+			AfxUsb.Dispose();
 		}
 	}
 
+	/// <summary>The program's windows share one reader manager: their tests run one after another.</summary>
+	[CollectionDefinition("App")]
+	public class AppCollection : ICollectionFixture<AppReaders>
+	{
+	}
+
 	[Collection("App")]
-	public class AppTests : IClassFixture<AppReaders>
+	public class AppTests
 	{
 		readonly AppReaders readers;
 
@@ -47,12 +57,12 @@ namespace Tests
 			this.readers = readers;
 		}
 
-		static T Find<T>(Form form, string name) where T : Control
+		internal static T Find<T>(Form form, string name) where T : Control
 		{
 			return (T)form.Controls.Find(name, true)[0];
 		}
 
-		static void WaitFor(Func<bool> done)
+		internal static void WaitFor(Func<bool> done)
 		{
 			Stopwatch watch = Stopwatch.StartNew();
 			while (!done() && watch.ElapsedMilliseconds < 30000)

@@ -13,22 +13,6 @@ namespace Tests
 	[Collection("App")]
 	public class BluetoothTests
 	{
-		static T Find<T>(Form form, string name) where T : Control
-		{
-			return (T)form.Controls.Find(name, true)[0];
-		}
-
-		static void WaitFor(Func<bool> done)
-		{
-			System.Diagnostics.Stopwatch watch = System.Diagnostics.Stopwatch.StartNew();
-			while (!done() && watch.ElapsedMilliseconds < 30000)
-			{
-				Application.DoEvents();
-				System.Threading.Thread.Sleep(20);
-			}
-			Assert.True(done());
-		}
-
 		static readonly List<string> shown = new List<string>();
 
 		// Answers each dialog that opens (the PIN box, a message box) with text and OK, keeping its message.
@@ -60,10 +44,10 @@ namespace Tests
 				try
 				{
 					form.Show();
-					ListView list = Find<ListView>(form, "listBlutooth");
-					WaitFor(() => list.Enabled);
-					Find<Button>(form, "m_buttDiscovery").PerformClick();
-					WaitFor(() => list.Enabled && list.Items.Count > 0);
+					ListView list = AppTests.Find<ListView>(form, "listBlutooth");
+					AppTests.WaitFor(() => list.Enabled);
+					AppTests.Find<Button>(form, "m_buttDiscovery").PerformClick();
+					AppTests.WaitFor(() => list.Enabled && list.Items.Count > 0);
 					ListViewItem row = list.Items.Cast<ListViewItem>().First(i => i.Text == "Collar Reader");
 					Action select = () =>
 					{
@@ -73,20 +57,20 @@ namespace Tests
 					select();
 					using (Answer(form, "9999"))
 					{
-						Find<Button>(form, "m_buttPair").PerformClick();
-						WaitFor(() => shown.Count == 2);
+						AppTests.Find<Button>(form, "m_buttPair").PerformClick();
+						AppTests.WaitFor(() => shown.Count == 2);
 					}
 					Assert.Equal(Resource_Labels.MessageBoxBlueTooth_NoPair, shown[1]);
 					Assert.Equal("", row.SubItems[1].Text);
 					select();
 					using (Answer(form, "4321"))
 					{
-						Find<Button>(form, "m_buttPair").PerformClick();
-						WaitFor(() => row.SubItems[1].Text != "");
+						AppTests.Find<Button>(form, "m_buttPair").PerformClick();
+						AppTests.WaitFor(() => row.SubItems[1].Text != "");
 					}
 					select();
-					Find<Button>(form, "m_buttProtocol").PerformClick();
-					WaitFor(() => form.IsDisposed);
+					AppTests.Find<Button>(form, "m_buttProtocol").PerformClick();
+					AppTests.WaitFor(() => form.IsDisposed);
 					Assert.IsType<ValbelioGprPlus>(ReaderManager.Instance.ActiveDevice);
 					Assert.Equal(row.SubItems[1].Text, ReaderManager.Instance.ActiveDevice.PortName);
 				}
@@ -114,11 +98,11 @@ namespace Tests
 					using (frmBluetoothDiscovering form = new frmBluetoothDiscovering())
 					{
 						form.Show();
-						ListView list = Find<ListView>(form, "lvDevicesFound");
-						Find<Button>(form, "btBluetoothDiscover").PerformClick();
-						WaitFor(() => list.Items.Count == 1);
+						ListView list = AppTests.Find<ListView>(form, "lvDevicesFound");
+						AppTests.Find<Button>(form, "btBluetoothDiscover").PerformClick();
+						AppTests.WaitFor(() => list.Items.Count == 1);
 						list.Items[0].Selected = true;
-						Find<Button>(form, "btBluetoothPair").PerformClick();
+						AppTests.Find<Button>(form, "btBluetoothPair").PerformClick();
 					}
 					string role, address;
 					Assert.True(reader.GetVariable(331, out role));

@@ -177,6 +177,10 @@ namespace PetReader_SW
         /// </summary>
         public bool TestNewConnection(IReaderConnection connection)
         {
+            // A USB port is tried on the GPR+'s USB link, then on the AFX-100's: on its USB link a
+            // reader offers firmware updates.
+            if (connection is ReaderOthers)
+                return TestNewConnection(new ValbelioGprPlusUSB(connection.Name)) || TestNewConnection(new ValbelioAFX100USB(connection.Name));
             connection_message("Testing " + connection.Name + "... ");
             if (!connection.Open())
             {
@@ -244,11 +248,14 @@ namespace PetReader_SW
 
         /// <summary>
         /// Tries fresh protocol instances in array order and returns the first whose Connect
-        /// succeeds, so order decides which is picked. The local array hides the devices field.
+        /// succeeds, so order decides which is picked; a reader's USB link is tried with that reader
+        /// only. The local array hides the devices field.
         /// </summary>
         ReaderProtocol find_device_on_link(IReaderConnection connection)
         {
-            var devices = new ReaderProtocol[]{ 
+            var devices = connection is ValbelioGprPlusUSB ? new ReaderProtocol[] { new ValbelioGprPlus() } :
+                connection is ValbelioAFX100USB ? new ReaderProtocol[] { new ValbelioAFX100() } :
+                new ReaderProtocol[]{ 
                     new ValbelioGprPlus(), 
                     new ValbelioAFX100() 
                 };

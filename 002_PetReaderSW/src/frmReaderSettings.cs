@@ -59,6 +59,7 @@ namespace PetReader_SW
         private TableLayoutPanel tableLayoutPanelBottomBar;
         private ProgressBar progressBar;
         private Button btnDefaults;
+        private FlowLayoutPanel flowLayoutPanelTasks;
 
         public frmReaderSettings()
         {
@@ -103,21 +104,23 @@ namespace PetReader_SW
         }
 
         /// <summary>
-        /// Turns Apply off, fetches the active reader and stops if there is none. It makes a button
-        /// for each updateable part and each action task and a check box for each option task,
-        /// linking each to its object through Tag. For configuration readers it then starts the
-        /// background read.
+        /// Turns Apply off, fetches the active reader and, if there is none, empties the window and
+        /// stops. It makes a button for each updateable part and each action task and a check box
+        /// for each option task in the tasks panel, linking each to its object through Tag. For
+        /// configuration readers it then starts the background read.
         /// </summary>
         void load_reader()
         {
             display_buttons(false);
 
             reader = ReaderManager.Instance.ActiveDevice;
-            if (reader == null) return;
+            flowLayoutPanelTasks.Controls.Clear();
+            if (reader == null) { panelBasicConfig.Controls.Clear(); config_controls.Clear(); return; }
             foreach (var dev in reader.Updateables())
             {
                 var button = new Button() { Text = dev.Name + " Update", AutoSize = true, Margin = new Padding(10), Font = new Font(FontFamily.GenericSansSerif, 10), Tag = dev };
                 button.Click += btnUpdate_Click;
+                flowLayoutPanelTasks.Controls.Add(button);
             }
             foreach (var task in reader.ReaderTasks())
             {
@@ -125,11 +128,13 @@ namespace PetReader_SW
                 {
                     var button = new Button() { Text = task.Name, AutoSize = true, Margin = new Padding(10), Font = new Font(FontFamily.GenericSansSerif, 10), Tag = task };
                     button.Click += action_Click;
+                    flowLayoutPanelTasks.Controls.Add(button);
                 }
                 else if (task is ReaderProtocol.OptionTask)
                 {
                     var option = new CheckBox() { Text = task.Name, Checked = ((ReaderProtocol.OptionTask)task).Value, AutoSize = true, Margin = new Padding(10), Font = new Font(FontFamily.GenericSansSerif, 10), Tag = task };
                     option.CheckedChanged += option_CheckedChanged;
+                    flowLayoutPanelTasks.Controls.Add(option);
                 }
             }
 
@@ -157,7 +162,7 @@ namespace PetReader_SW
         
         /// <summary>
         /// The task runs on a background thread so the window stays responsive; task_complete runs
-        /// after DoTask returns.
+        /// after DoTask returns and ends the reader's TaskMessage subscription made here.
         /// </summary>
         void action_Click(object sender, EventArgs e)
         {
@@ -167,12 +172,13 @@ namespace PetReader_SW
                 if (btn.Tag is ReaderProtocol.ActionTask)
                 {
                     var task = (ReaderProtocol.ActionTask)btn.Tag;
-                    reader.TaskMessage += reader_TaskMessage;
+                    var dev = reader;
+                    dev.TaskMessage += reader_TaskMessage;
                     var new_thread = new Thread(
                         () =>
                         {
                             task.DoTask();
-                            task_complete();
+                            task_complete(dev);
                         }
                         );
                     new_thread.IsBackground = true;
@@ -185,18 +191,21 @@ namespace PetReader_SW
         {
             if (this.InvokeRequired)
             {
-                this.BeginInvoke(new MethodInvoker(() => reader_TaskMessage(obj)));
+                // Invoke waits until the message is answered, so a task's messages come in order.
+                this.Invoke(new MethodInvoker(() => reader_TaskMessage(obj)));
                 return;
             }
+            MessageBox.Show(this, obj, Resource_Labels.ConfigRS420_m_general, MessageBoxButtons.OK, MessageBoxIcon.Information);
         }
 
-        void task_complete()
+        void task_complete(ReaderProtocol dev)
         {
             if (this.InvokeRequired)
             {
-                this.BeginInvoke(new MethodInvoker(task_complete));
+                this.BeginInvoke(new MethodInvoker(() => task_complete(dev)));
                 return;
             }
+            dev.TaskMessage -= reader_TaskMessage;
         }
 
         /// <summary>
@@ -458,11 +467,12 @@ namespace PetReader_SW
         }
 
         /// <summary>
-        /// When no reader is active on close, the last good connection is tested again in the
-        /// background.
+        /// The closed window stops following the active reader. When no reader is active on close,
+        /// the last good connection is tested again in the background.
         /// </summary>
         private void f_FormClosed(object sender, FormClosedEventArgs e)
         {
+            ReaderManager.Instance.ActiveDeviceChange -= Instance_ActiveDeviceChange;
             if (ReaderManager.Instance.ActiveDevice == null)
             {
                 ReaderManager.Instance.ReconnectLastConnection();
@@ -611,6 +621,7 @@ namespace PetReader_SW
             this.tableLayoutPanelBottomBar = new System.Windows.Forms.TableLayoutPanel();
             this.progressBar = new System.Windows.Forms.ProgressBar();
             this.btnDefaults = new System.Windows.Forms.Button();
+            this.flowLayoutPanelTasks = new System.Windows.Forms.FlowLayoutPanel();
             this.tableLayoutPanel1.SuspendLayout();
             this.tableLayoutPanelBottomBar.SuspendLayout();
             this.SuspendLayout();
@@ -644,7 +655,8 @@ namespace PetReader_SW
             // tableLayoutPanel1
             // 
             resources.ApplyResources(this.tableLayoutPanel1, "tableLayoutPanel1");
-            this.tableLayoutPanel1.Controls.Add(this.tableLayoutPanelBottomBar, 0, 1);
+            this.tableLayoutPanel1.Controls.Add(this.tableLayoutPanelBottomBar, 0, 2);
+            this.tableLayoutPanel1.Controls.Add(this.flowLayoutPanelTasks, 0, 1);
             this.tableLayoutPanel1.Controls.Add(this.panelBasicConfig, 0, 0);
             this.tableLayoutPanel1.Name = "tableLayoutPanel1";
             // 
@@ -670,6 +682,11 @@ namespace PetReader_SW
             this.btnDefaults.UseVisualStyleBackColor = true;
             this.btnDefaults.Click += new System.EventHandler(this.btnDefaults_Click);
             // 
+            // flowLayoutPanelTasks
+            // 
+            resources.ApplyResources(this.flowLayoutPanelTasks, "flowLayoutPanelTasks");
+            this.flowLayoutPanelTasks.Name = "flowLayoutPanelTasks";
+            // 
             // frmReaderSettings
             // 
             resources.ApplyResources(this, "$this");
@@ -680,6 +697,7 @@ namespace PetReader_SW
             this.ShowIcon = false;
             this.ShowInTaskbar = false;
             this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.frmReaderSettings_FormClosing);
+            this.FormClosed += new System.Windows.Forms.FormClosedEventHandler(this.f_FormClosed);
             this.Load += new System.EventHandler(this.frmReaderSettings_Load);
             this.tableLayoutPanel1.ResumeLayout(false);
             this.tableLayoutPanel1.PerformLayout();

@@ -16,7 +16,7 @@ namespace SimReader
 	class Options
 	{
 		public string Model, Port, Memory, Scan, Serial = "0123456789", Name, Fw, Hw, BtName, BtAddress, BtPin;
-		public bool Bluetooth;
+		public bool Bluetooth, Usb;
 		public List<string> BtSee = new List<string>();
 	}
 
@@ -36,12 +36,13 @@ namespace SimReader
 			Options o = new Options();
 			for (int i = 2; i < args.Length; i++)
 			{
-				string a = args[i], v = i + 1 < args.Length && a != "--bluetooth" ? args[++i] : null;
+				string a = args[i], v = i + 1 < args.Length && a != "--bluetooth" && a != "--usb" ? args[++i] : null;
 				switch (a)
 				{
 					case "--memory": o.Memory = v; break;
 					case "--scan": o.Scan = v; break;
 					case "--bluetooth": o.Bluetooth = true; break;
+					case "--usb": o.Usb = true; break;
 					case "--serial": o.Serial = v; break;
 					case "--name": o.Name = v; break;
 					case "--fw": o.Fw = v; break;
@@ -55,7 +56,7 @@ namespace SimReader
 			}
 			if (args.Length < 2)
 			{
-				Console.Error.WriteLine("usage: SimReader MODEL COMn [--memory FILE] [--scan FILE] [--bluetooth] [--serial S] [--name N] [--fw V] [--hw V]\n"
+				Console.Error.WriteLine("usage: SimReader MODEL COMn [--memory FILE] [--scan FILE] [--bluetooth | --usb] [--serial S] [--name N] [--fw V] [--hw V]\n"
 					+ "  [--bt-name NAME --bt-address HEX12 --bt-pin PIN] [--bt-see ADDR,NAME]...\n"
 					+ "  MODEL: dorlavia9000 stocky rs420 gprplus lpr rs320 afx100 hpr hprlogger");
 				return 2;
@@ -156,10 +157,10 @@ namespace SimReader
 			}
 		}
 
-		// The port's number names the registry value: \Device\Serial<N> or \Device\BthModem<N>.
+		// The port's number names the registry value: \Device\Serial<N>, \Device\BthModem<N> or \Device\USBSER<N>.
 		static void Register(Options o)
 		{
-			string value = (o.Bluetooth ? @"\Device\BthModem" : @"\Device\Serial") + new string(o.Port.Where(char.IsDigit).ToArray());
+			string value = (o.Bluetooth ? @"\Device\BthModem" : o.Usb ? @"\Device\USBSER" : @"\Device\Serial") + new string(o.Port.Where(char.IsDigit).ToArray());
 			EditRegistry(k => k.SetValue(value, o.Port));
 			atExit.Add(() => EditRegistry(k => k.DeleteValue(value, false)));
 		}
