@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using GarlaFen;
@@ -82,17 +83,37 @@ namespace Tests
 			return form;
 		}
 
-		// J1: the main window opens in the saved language.
+		// J1: the main window opens in the saved language; a due update check opens the update window and is saved.
 		[Fact]
-		public void J1_OpensInTheSavedLanguage()
+		public void J1_OpensInTheSavedLanguageAndChecksForUpdates()
 		{
-			using (frmMain form = Open("fr"))
+			Settings.Default.Application_Update = Update_freq.Update_Always;
+			Settings.Default.Updates_LastCheck = new DateTime(2001, 1, 1);
+			bool shown = false;
+			using (var timer = new System.Windows.Forms.Timer { Interval = 100 })
 			{
-				Assert.Equal("Connecter", Find<Button>(form, "btnConnect").Text);
+				timer.Tick += (s, e) =>
+				{
+					foreach (frmSoftwareUpdate update in Application.OpenForms.OfType<frmSoftwareUpdate>().Where(f => Find<Button>(f, "okButton").Enabled).ToList())
+					{
+						shown = true;
+						update.Close();
+					}
+				};
+				timer.Start();
+				using (frmMain form = Open("fr"))
+				{
+					WaitFor(() => shown);
+					Assert.Equal("Connecter", Find<Button>(form, "btnConnect").Text);
+				}
 			}
+			Settings.Default.Reload();
+			Assert.True((DateTime.Now - Settings.Default.Updates_LastCheck).TotalMinutes < 1);
+			Settings.Default.Application_Update = Update_freq.Update_Never;
 		}
 
-		// J2: each listed reader is tested, shown as active with its clock set; a port with no reader fails.
+		// J2: each listed reader is tested, shown as active with its clock set, its port saved and reconnected;
+		// a port with no reader fails.
 		[Fact]
 		public void J2_ConnectsListedReadersAndSetsTheirClock()
 		{
@@ -114,8 +135,12 @@ namespace Tests
 					Assert.True(((IReaderClock)reader).GetClock(ref clock));
 					Assert.True(Math.Abs((clock - DateTime.Now).TotalMinutes) < 2);
 					Assert.Contains("Testing " + port, status.Text);
+					Assert.Equal(port, Settings.Default.COM_Port);
 					Find<Button>(form, "btnDisconnect").PerformClick();
 					Assert.Null(ReaderManager.Instance.ActiveDevice);
+					Find<Button>(form, "btnReconnect").PerformClick();
+					WaitFor(() => ReaderManager.Instance.ActiveDevice != null);
+					Find<Button>(form, "btnDisconnect").PerformClick();
 				}
 				readers.Gpr.Kill();
 				ports.SelectedItem = "COM241";
