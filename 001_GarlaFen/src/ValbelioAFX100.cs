@@ -241,9 +241,6 @@ namespace GarlaFen
         }
 
 
-        /// <summary>
-        /// Similar to GetVariable
-        /// </summary>
         public string GroupName(string group_id)
         {
             if (group_names != null && group_names.ContainsKey(group_id))
@@ -251,6 +248,9 @@ namespace GarlaFen
             return null;
         }
 
+        /// <summary>
+        /// Similar to GetVariable
+        /// </summary>
         public bool SetVariable(IConfigVariable var)
         {
             string response;
