@@ -32,19 +32,19 @@ namespace Tests
 			timer.Tick += (s, e) =>
 			{
 				frmSoftwareUpdate f = Application.OpenForms.OfType<frmSoftwareUpdate>().FirstOrDefault();
-				if (f == null || notes != null || !f.Controls.Find("okButton", true)[0].Enabled)
+				if (f == null || notes != null || !AppTests.Find<Button>(f, "okButton").Enabled)
 					return;
-				Button install = (Button)f.Controls.Find("mU_buttInstall", true)[0];
-				notes = install.Visible ? f.Controls.Find("release_notes", true)[0].Text : "";
+				Button install = AppTests.Find<Button>(f, "mU_buttInstall");
+				notes = install.Visible ? AppTests.Find<RichTextBox>(f, "release_notes").Text : "";
 				f.UpdateDownloaded += (o, a) => file = a.Filename;
-				(install.Visible ? install : (Button)f.Controls.Find("okButton", true)[0]).PerformClick();
+				(install.Visible ? install : AppTests.Find<Button>(f, "okButton")).PerformClick();
 			};
 			Settings.Default.Application_Update = Update_freq.Update_Never;
 			using (frmMain form = new frmMain())
 			{
 				form.Show();
 				timer.Start();
-				((Button)form.Controls.Find("btnUpdate", true)[0]).PerformClick();
+				AppTests.Find<Button>(form, "btnUpdate").PerformClick();
 				timer.Dispose();
 				Assert.Equal(file != null, form.IsDisposed);
 			}
