@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using GarlaFen;
 using PetReader_SW;
@@ -59,6 +61,53 @@ namespace Tests
 				form.Close();
 				Assert.Equal(new[] { "Errors", Resource_Labels.MessageBoxConfigUpdated_title }, captions);
 				Assert.Equal(new[] { "331=2 (Master)", "92=5" }, reader.GetVariables().Where(v => before[v.ID] != v.Value).Select(v => v.ID + "=" + v.Value).OrderBy(x => x));
+				ReaderManager.Instance.RemoveDevice();
+			}
+		}
+
+		// J3: the Format task runs from its button, and its messages do not hold it: with "Formatting..." left
+		// open past the reader's 10 s ping, it still ends in "Format complete", each message shown once, in order.
+		[Fact]
+		public void J3_TaskMessagesDoNotHoldTheTask()
+		{
+			using (new SimulatedReader("gprplus", "COM304"))
+			{
+				Assert.True(ReaderManager.Instance.TestNewConnection(new ReaderCom("COM304", 9600)));
+				List<string> shown = new List<string>();
+				HashSet<Form> confirmed = new HashSet<Form>();
+				Stopwatch open = new Stopwatch();
+				frmReaderSettings form = OpenSettings();
+				AppTests.WaitFor(() => form.Controls.Find("338", true).Length > 0);
+				using (Timer timer = new Timer { Interval = 100 })
+				{
+					timer.Tick += (s, e) =>
+					{
+						foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
+						{
+							string text = (string)box.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(box);
+							if (box.Text == "Format File System")
+							{
+								if (confirmed.Add(box))
+									box.BeginInvoke(new MethodInvoker(() => box.DialogResult = DialogResult.Yes));
+							}
+							else
+							{
+								if (text == "Formatting..." && !open.IsRunning)
+									open.Start();
+								if (text != "Formatting..." || open.Elapsed.TotalSeconds > 11)
+								{
+									shown.Add(text);
+									box.Close();
+								}
+							}
+						}
+					};
+					timer.Start();
+					AppTests.Find<FlowLayoutPanel>(form, "flowLayoutPanelTasks").Controls.OfType<Button>().Single(b => b.Text == "Format File System").PerformClick();
+					AppTests.WaitFor(() => shown.Count == 3);
+				}
+				Assert.Equal(new[] { "Starting format...", "Formatting...", "Format complete" }, shown);
+				form.Close();
 				ReaderManager.Instance.RemoveDevice();
 			}
 		}

@@ -187,15 +187,29 @@ namespace PetReader_SW
             }
         }
 
+        /// <summary>
+        /// Task messages waiting to be shown; the first one is the message on screen.
+        /// </summary>
+        Queue<string> task_messages = new Queue<string>();
+
+        /// <summary>
+        /// Posted with BeginInvoke, so the task never waits for the user. A message that comes while
+        /// another is on screen is queued and shown after it, so they appear in the order sent.
+        /// </summary>
         void reader_TaskMessage(string obj)
         {
             if (this.InvokeRequired)
             {
-                // Invoke waits until the message is answered, so a task's messages come in order.
-                this.Invoke(new MethodInvoker(() => reader_TaskMessage(obj)));
+                this.BeginInvoke(new MethodInvoker(() => reader_TaskMessage(obj)));
                 return;
             }
-            MessageBox.Show(this, obj, Resource_Labels.ConfigRS420_m_general, MessageBoxButtons.OK, MessageBoxIcon.Information);
+            task_messages.Enqueue(obj);
+            if (task_messages.Count > 1) return;
+            while (task_messages.Count > 0)
+            {
+                MessageBox.Show(this, task_messages.Peek(), Resource_Labels.ConfigRS420_m_general, MessageBoxButtons.OK, MessageBoxIcon.Information);
+                task_messages.Dequeue();
+            }
         }
 
         void task_complete(ReaderProtocol dev)
@@ -467,12 +481,13 @@ namespace PetReader_SW
         }
 
         /// <summary>
-        /// The closed window stops following the active reader. When no reader is active on close,
-        /// the last good connection is tested again in the background.
+        /// The closed window stops following the active reader and its task messages. When no reader
+        /// is active on close, the last good connection is tested again in the background.
         /// </summary>
         private void f_FormClosed(object sender, FormClosedEventArgs e)
         {
             ReaderManager.Instance.ActiveDeviceChange -= Instance_ActiveDeviceChange;
+            if (reader != null) reader.TaskMessage -= reader_TaskMessage;
             if (ReaderManager.Instance.ActiveDevice == null)
             {
                 ReaderManager.Instance.ReconnectLastConnection();
