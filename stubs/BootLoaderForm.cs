@@ -39,7 +39,7 @@ namespace HIDBootLoader
 			try
 			{
 				byte[] image = File.ReadAllBytes(filename);
-				info.Text += string.Format("\r\n{0} bytes written", image.Length);
+				info.Text += string.Format("\r\n{0} bytes read", image.Length);
 				DialogResult = image.Length > 0 ? DialogResult.OK : DialogResult.Cancel;
 			}
 			catch (Exception)

@@ -117,7 +117,8 @@ namespace Tests
 			}
 		}
 
-		// L4: HPR readers take the upload as names.txt, in parts the reader checks by CRC.
+		// L4: HPR readers take the upload as names.txt, in parts the reader checks by CRC; the HPR compares
+		// once its file listing holds names.txt.
 		[Theory]
 		[InlineData("hpr", "COM253", true)]
 		[InlineData("hprlogger", "COM254", false)]
@@ -126,6 +127,7 @@ namespace Tests
 			using (Start(model, port, ""))
 			{
 				HPR reader = model == "hpr" ? Open<HPR>(port) : Open<HPRLogger>(port);
+				Assert.False(reader.CompareSession("names.txt", CompareAction.Found));
 				TagRead[] tags = Enumerable.Range(0, 3).Select(i => new TagRead(RFIDTag.FromString("982 00012345678" + i), null, new[] { "Cow " + i })).ToArray();
 				object id = reader.UploadFile("ignored", new[] { "NAME" }, tags);
 				Assert.Equal("names.txt", id);
@@ -317,9 +319,15 @@ namespace Tests
 				Assert.True(parts[0].VersionComparer().Compare("06.013", "06.012") > 0 && parts[0].VersionComparer().Compare("06.012", "06.013") < 0);
 				Assert.True(parts[1].VersionComparer().Compare("2.10", "2.9") > 0);
 				File.WriteAllText("rfm.hex", ":00000001FF\n");
-				Assert.True(parts[1].StartReprogram("rfm.hex"));
+				IReaderConnection released = reader.Connection;
+				parts[1].StartReprogram("rfm.hex");
+				Assert.Null(reader.Connection);
+				Assert.False(released.Connected);
 				reader = Open<Dorlavia9000>("COM266");
-				Assert.True(reader.Updateables()[0].StartReprogram("rfm.hex"));
+				released = reader.Connection;
+				reader.Updateables()[0].StartReprogram("rfm.hex");
+				Assert.Null(reader.Connection);
+				Assert.False(released.Connected);
 				ReaderCom link = new ReaderCom("COM266", 9600);
 				Assert.True(link.Open());
 				Assert.False(new Dorlavia9000().Connect(link));

@@ -122,6 +122,7 @@ namespace GarlaFen
 		{
 			List<byte> rx = new List<byte>();
 			List<ReaderFile> files = new List<ReaderFile>();
+			listed_files.Clear();
 
 			if (!_connection.Command(new byte[] { (byte)0, (byte)'f', (byte)'l' }, 1000, rx, 250))
 				return files.ToArray();
@@ -152,8 +153,8 @@ namespace GarlaFen
 							files.Add(hpr);
 						break;
 					case (byte)'f':
-						// File entries are parsed only so their length can be skipped, and they
-						// are never added to the result.
+						// File entries are not sessions: their names go to listed_files, not to
+						// the result.
 						processed = parse_filelisting_file(rx);
 						break;
 					case (byte)'a':
@@ -260,8 +261,8 @@ namespace GarlaFen
 
 		/// <summary>
 		/// Packet layout: NUL,'l','f', a 4-byte seconds time, a 4-byte size, then a name ending in
-		/// NUL. The name is looked for from index 11 onward, and the consumed length is the name
-		/// length plus 9.
+		/// NUL. The name is looked for from index 11 onward and added to listed_files, and the
+		/// consumed length is the name length plus 9.
 		/// </summary>
 		private int parse_filelisting_file(List<byte> rx)
 		{
@@ -282,10 +283,16 @@ namespace GarlaFen
 				size = (size << 8) | rx[i];
 			string name = String.Empty;
 			for (int i = 0; i < nameend; i++)
-				name += (char)rx[i + 8];
+				name += (char)rx[i + 11];
+			listed_files.Add(name);
 
 			return nameend + 3 + 3 + 3;
 		}
+
+		/// <summary>
+		/// The names of the files (not sessions) in the reader's last file listing.
+		/// </summary>
+		List<string> listed_files = new List<string>();
 
 		#endregion
 
@@ -660,11 +667,14 @@ namespace GarlaFen
 
         /// <summary>
         /// The reader compares its reads against the uploaded names file itself, so a session can
-        /// be compared when that file is on the reader.
+        /// be compared when the reader's file listing holds that file.
         /// </summary>
         public virtual bool CompareSession(object file_id, CompareAction alert)
         {
-            return CanCompareSessions && file_id as string == "names.txt";
+            if (!CanCompareSessions)
+                return false;
+            GetFileList();
+            return listed_files.Contains(file_id as string);
         }
 
         /// <summary>
