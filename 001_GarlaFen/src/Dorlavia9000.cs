@@ -95,7 +95,11 @@ namespace GarlaFen
 
 		public string MajorSoftwareVersion
 		{
-			get	{ return SoftwareVersion.Substring(0, 2);	}
+			get
+			{
+				string version = SoftwareVersion;
+				return version.Length < 2 ? version : version.Substring(0, 2);
+			}
 		}
 
 		public string RFMVersion
@@ -197,8 +201,8 @@ namespace GarlaFen
 			foreach (string line in lines)
 			{
 				string[] parts = line.Trim().Split(',');
-				// Lines with fewer than 6 fields are skipped; a valid line must also have fields 5
-				// to 8, or the loop below throws.
+				// Lines with fewer than 6 fields are skipped; fields 5 to 8 that a line lacks are
+				// empty.
 				if (parts.Length >= 6)
 				{
 					int animals = int.Parse(parts[2]);
@@ -207,7 +211,7 @@ namespace GarlaFen
 					string[] fields = new string[4];
 					for (int index = 0; index < 4; ++index)
 					{
-						fields[index] = parts[5 + index];
+						fields[index] = 5 + index < parts.Length ? parts[5 + index] : "";
 						fields[index] = fields[index].Trim('"');
 						if (fields[index].Length > 3)
 						{

@@ -73,9 +73,9 @@ namespace GarlaFen
 			si.Verb = "runas";
 			si.WindowStyle = ProcessWindowStyle.Hidden;
 			si.UseShellExecute = true;
-			si.Arguments = "-flashsimple " + connection + " " + filename;
+			si.Arguments = "-flashsimple " + connection + " \"" + filename + "\"";
 
-			Process.Start(si);
+			using (Process.Start(si)) { }
 			return true;
 		}
 	}
@@ -110,7 +110,7 @@ namespace GarlaFen
 			string connection = reader.Connection.Name;
 			reader.Disconnect(false);
 			System.Threading.Thread.Sleep(1000);
-			Process.Start("RFMProgrammer.exe", "-f \"" + filename + "\" -c \"" + connection + "\"");
+			using (Process.Start("RFMProgrammer.exe", "-f \"" + filename + "\" -c \"" + connection + "\"")) { }
 			return true;
 		}
 	}}

@@ -171,16 +171,20 @@ namespace GarlaFen
 
                 sw.Reset();
                 sw.Start();
-                // Phase three has no timeout; only a zero record length byte ends the loop.
+                // Phase three ends at a zero record length byte, and fails when no byte arrives
+                // for 3 seconds.
                 while (!eod)
                 {
                     if (_connection.ReceivedLength() < 1)
                     {
+                        if (sw.ElapsedMilliseconds > 3000)
+                            return false;
                         System.Threading.Thread.Sleep(10);
                         continue;
                     }
 
                     b = _connection.ReadByte();
+                    sw.Restart();
                     switch (state)
                     {
                         case eReadBinaryState.eRecord_Length:

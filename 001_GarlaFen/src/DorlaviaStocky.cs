@@ -42,8 +42,11 @@ namespace GarlaFen
             // The dots are unescaped, so any character matches there.
             Regex rxVersion = new Regex(@"\d{2}.\d{2}.\d{2}.\d{2}\w");
             // Version text is taken as the 12 characters from the first '0'; a reply without '0',
-            // or too short after it, throws.
+            // or too short after it, has no version.
             int index = rx.IndexOf('0');
+            version = null;
+            if (index < 0 || rx.Length < index + 12)
+                return false;
             version = rx.Substring(index, 12);
             bool ret = false;           
             
@@ -174,10 +177,10 @@ namespace GarlaFen
         {
             if (session_data == null) 
                 throw new Exception("RS320 file data not downloaded");
-            // File ids are taken as 1-based positions in session_data; the id read from the header
-            // is used here as that position.
-            if ((int)file.ID <= session_data.Count )
-               return session_data[(int)file.ID - 1].ToArray();
+            // session_data holds each listed file's tags at that file's position in files.
+            int position = files.FindIndex(f => f.ID.Equals(file.ID));
+            if (position >= 0)
+               return session_data[position].ToArray();
             return null;
         }
 
