@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Threading;
 using GarlaFen;
 using Xunit;
 
@@ -52,6 +53,7 @@ namespace Tests
 				Assert.True(connected);
 				BlockingCollection<string> tags = new BlockingCollection<string>();
 				reader.LiveTag += tags.Add;
+				reader.StopLiveRecording();
 				reader.StartLiveRecording();
 				sim.Scan("982 000123456789");
 				string tag;
@@ -60,6 +62,16 @@ namespace Tests
 				reader.StopLiveRecording();
 				sim.Scan("982 000123456790");
 				Assert.False(tags.TryTake(out tag, 1000));
+				// The link drops while recording; once reconnected, recording starts again.
+				reader.StartLiveRecording();
+				reader.Connection.Close();
+				Thread.Sleep(500);
+				reader.Disconnect();
+				ReaderCom link = new ReaderCom(sim.PortName, 9600);
+				Assert.True(link.Open() && reader.Connect(link));
+				reader.StartLiveRecording();
+				sim.Scan("982 000123456791");
+				Assert.True(tags.TryTake(out tag, 5000));
 				reader.Disconnect();
 			}
 		}

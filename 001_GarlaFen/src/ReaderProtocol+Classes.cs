@@ -211,9 +211,9 @@ namespace GarlaFen
         {
             lock (thread_lock)
             {
-                // A call while a thread reference exists is ignored, so at most one listen loop
+                // A call while a listen thread is running is ignored, so at most one listen loop
                 // runs per protocol object.
-                if (listen_thread != null)
+                if (listen_thread != null && listen_thread.IsAlive)
                     return;
 
                 // The flag is reset before the thread starts so a stop request from an earlier run
@@ -231,15 +231,22 @@ namespace GarlaFen
         /// </summary>
         public void StopLiveRecording()
         {
+            Thread thread;
             lock (thread_lock)
             {
                 // Only the flag is set under the lock; the loop sees it on its next pass, within
                 // about 50 ms when idle.
                 abort_thread = true;
+                thread = listen_thread;
             }
             // Waits at most 2 seconds for the loop to finish, then drops the reference either way.
-            listen_thread.Join(2000);
-            listen_thread = null;
+            if (thread != null)
+                thread.Join(2000);
+            lock (thread_lock)
+            {
+                if (listen_thread == thread)
+                    listen_thread = null;
+            }
         }
 
         /// <summary>
