@@ -262,7 +262,7 @@ namespace GarlaFen
 		/// <summary>
 		/// Packet layout: NUL,'l','f', a 4-byte seconds time, a 4-byte size, then a name ending in
 		/// NUL. The name is looked for from index 11 onward and added to listed_files, and the
-		/// consumed length is the name length plus 9.
+		/// consumed length is the whole packet, the name length plus 12.
 		/// </summary>
 		private int parse_filelisting_file(List<byte> rx)
 		{
@@ -286,7 +286,7 @@ namespace GarlaFen
 				name += (char)rx[i + 11];
 			listed_files.Add(name);
 
-			return nameend + 3 + 3 + 3;
+			return 11 + nameend + 1;
 		}
 
 		/// <summary>
@@ -480,6 +480,7 @@ namespace GarlaFen
 			crc.Update( buffer );
 			if (crc.Value == rx_crc)
 			{
+				getfile.Position = offset;
 				getfile.Write(buffer, 0, len);
 				offset += len;
 			}
