@@ -95,6 +95,19 @@ namespace Tests
 			}
 		}
 
+		// A Stocky whose version reply holds no version gives null; a session after an empty one downloads its own tags.
+		[Fact]
+		public void StockyNoVersionAndSessionAfterAnEmptyOne()
+		{
+			using (Start("stocky", "COM270", "session EMPTY\nsession HERD\n982 000123456789\n", "--fw", "2.1"))
+			{
+				DorlaviaStocky reader = Open<DorlaviaStocky>("COM270");
+				Assert.Null(reader.SoftwareVersion);
+				Assert.Equal("982 000123456789", Show(reader.GetFile(reader.GetFileList().Single()).Single()));
+				reader.Disconnect();
+			}
+		}
+
 		// L4: an uploaded session is held by the reader with its tags, times and fields, and can be compared.
 		[Theory]
 		[InlineData("dorlavia9000", typeof(Dorlavia9000), "COM250", true)]
@@ -247,6 +260,8 @@ namespace Tests
 				Assert.True(reader.DataEntryEnabled);
 				DataEntryList read = reader.GetDataEntryListHeaders().Single();
 				Assert.Equal("1 Colour COL True Red,Green,Blue", read.Index + " " + read.Name + " " + read.ShortName + " " + read.Active + " " + string.Join(",", reader.ReadDataEntryList(1)));
+				Assert.True(reader.CreateDataEntryList(new DataEntryList(2, "Ox", "OX")));
+				Assert.Equal("Colour COL|Ox OX", string.Join("|", reader.GetDataEntryListHeaders().Select(h => h.Name + " " + h.ShortName)));
 				Assert.True(reader.ClearDataEntryLists());
 				Assert.Empty(reader.GetDataEntryListHeaders());
 
@@ -317,7 +332,7 @@ namespace Tests
 				IReaderReprogram[] parts = reader.Updateables();
 				Assert.Equal("Reader Firmware|Dorlavia9000-06|06.012|RFM Firmware|Dorlavia2.1|2.10", string.Join("|", parts.SelectMany(p => new[] { p.Name, p.FolderName, p.GetCurrentVersion() })));
 				Assert.True(parts[0].VersionComparer().Compare("06.013", "06.012") > 0 && parts[0].VersionComparer().Compare("06.012", "06.013") < 0);
-				Assert.True(parts[1].VersionComparer().Compare("2.10", "2.9") > 0);
+				Assert.True(parts[1].VersionComparer().Compare("2.10", "2.9") > 0 && parts[1].VersionComparer().Compare("2.10", "2.10.1") < 0);
 				File.WriteAllText("rfm.hex", ":00000001FF\n");
 				IReaderConnection released = reader.Connection;
 				parts[1].StartReprogram("rfm.hex");

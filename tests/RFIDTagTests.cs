@@ -35,6 +35,8 @@ namespace Tests
 		[InlineData("123456789Z")]
 		[InlineData("AVID*123*456")]
 		[InlineData("TR 12-3456")]
+		[InlineData("TR 12-3456-789G")]
+		[InlineData("AVID*123*456*78X")]
 		public void RejectsMalformedInput(string input)
 		{
 			Assert.Equal(RFIDTag.Empty, RFIDTag.FromString(input));

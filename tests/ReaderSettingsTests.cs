@@ -28,6 +28,8 @@ namespace Tests
 			Assert.Equal(0x081129, settings.IdCodeFormat);
 			Assert.True(settings.IdCodeFormat_HasChanged);
 			Assert.Equal(new[] { "RecordDelimiterCharacter" }, changed);
+			settings.BluetoothPairingID = "";
+			Assert.False(settings.BluetoothPairingID_HasChanged);
 		}
 
 		[Fact]
@@ -47,6 +49,9 @@ namespace Tests
 			Assert.Equal(0xC5, settings.VariousSettings);
 			Assert.True(settings.VariousSettings_HasChanged);
 			Assert.Equal(0, events);
+			settings.EndUpdate();
+			settings.BluetoothOn = false;
+			Assert.Equal(1, events);
 		}
 	}
 }

@@ -13,9 +13,9 @@ namespace GarlaFen
             Index = index;
             Active = false;
             Name = name;
-            // The default short name is the first three letters in upper case, so the name must
-            // have at least three characters or Substring throws.
-            ShortName = name.Substring(0, 3).ToUpper();
+            // The default short name is the first three letters in upper case, or the whole name
+            // when it is shorter.
+            ShortName = name.Substring(0, Math.Min(3, name.Length)).ToUpper();
             DataEntries = new List<String>();
         }
 

@@ -58,10 +58,9 @@ namespace GarlaFen
             string[] x1 = x.Split('.');
             string[] y1 = y.Split('.');
 
-            // When the part counts differ, the result is always 1, whichever string is longer, so
-            // the order is not symmetric.
+            // When the part counts differ, the version with more parts is the newer.
             if (x1.Length != y1.Length)
-                return 1;
+                return x1.Length - y1.Length;
 
             for( int i = skip; i < x1.Length; i++ )
             {

@@ -424,7 +424,14 @@ namespace GarlaFen
                 txt = txt.Replace("TR", "").Replace("-", "");
                 if (txt.Length == 10)
                 {
-                    return new RFIDTag(Convert.ToUInt64(txt, 16), eTagType.eTagType_TRV, dt);
+                    try
+                    {
+                        return new RFIDTag(Convert.ToUInt64(txt, 16), eTagType.eTagType_TRV, dt);
+                    }
+                    catch
+                    {
+                        return Empty;
+                    }
                 }
                 else
                 {
@@ -437,7 +444,14 @@ namespace GarlaFen
                 txt = txt.Replace("AVID", "").Replace("*", "");
                 if (txt.Length == 9)
                 {
-                    return new RFIDTag(ulong.Parse(txt), eTagType.eTagType_AVID, dt);
+                    try
+                    {
+                        return new RFIDTag(ulong.Parse(txt), eTagType.eTagType_AVID, dt);
+                    }
+                    catch
+                    {
+                        return Empty;
+                    }
                 }
                 else
                 {

@@ -1066,7 +1066,7 @@ namespace GarlaFen
       IdMemoryFillLevel = -1;
       IdCodeMemorySetings = 0;
       Set_BluetoothReaderName(String.Empty);
-      Set_BluetoothReaderName(String.Empty);
+      Set_BluetoothPairingID(String.Empty);
       
 
       //Turn back on events for further changes
@@ -1082,8 +1082,7 @@ namespace GarlaFen
     public void BeginUpdate()
     {
       // Only turns off notifications: setters still change the fields and the HasChanged results,
-      // and dropped notifications are not replayed. EndUpdate, which is private, sets the flag
-      // back.
+      // and dropped notifications are not replayed. EndUpdate sets the flag back.
       m_bCanRaiseEvent= false;
     }
     /// <summary>
@@ -1091,7 +1090,7 @@ namespace GarlaFen
     /// </summary>
     /// <remarks>There is no need to call this method, the update will be done automatically</remarks>
 
-    private void EndUpdate()
+    public void EndUpdate()
     {
       m_bCanRaiseEvent= true;
     }
