@@ -211,7 +211,7 @@ namespace Tests
 			}
 		}
 
-		// L6: the AFX-100's variables are typed by the library; an option is written by number.
+		// L6: the AFX-100's variables are typed by the library, each list's range spans its options; an option is written by number.
 		[Fact]
 		public void L6_ConfigurationAFX100()
 		{
@@ -219,6 +219,7 @@ namespace Tests
 			{
 				ValbelioAFX100 reader = Open<ValbelioAFX100>("COM260");
 				Assert.Equal(new[] { 4, 200, 201, 202, 204, 205, 206 }, reader.GetVariables().Select(v => v.ID));
+				Assert.All(reader.GetVariables().Where(v => v.Options != null), v => Assert.Equal(v.Options.Count - 1, v.Max));
 				IConfigVariable keypad = reader.GetBasicVariables().Single(v => v.ID == 201);
 				Assert.Equal("0 (Right-handed)", keypad.Value);
 				keypad.Value = "1 (Left-handed)";

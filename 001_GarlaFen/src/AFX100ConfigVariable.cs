@@ -75,7 +75,7 @@ namespace GarlaFen
                 name="ID Code Format",
                 type=ConfigVariableType.Enumerate,
                 min=0,
-                max=0,
+                max=2,
                 options=id_code_format
             },
             new VarInfo(){
