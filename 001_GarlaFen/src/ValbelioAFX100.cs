@@ -272,21 +272,15 @@ namespace GarlaFen
                                             var.ID.ToString()
                                             + " " + inputVal + "\r";
 
+            int index = -1;
             if (vars != null && vars.Count > 0)
             {
-                int index = -1;
                 foreach (IConfigVariable var2 in vars)
                 {
                     if (var2.ID == var.ID)
                     {
                         index = vars.IndexOf(var2);
                     }
-                }
-                if (index != -1)
-                {
-                    // The cache is updated before the write is sent, so it holds the new value
-                    // even if the reader rejects it.
-                    vars[index].Value = var.Value;
                 }
             }
 
@@ -297,6 +291,11 @@ namespace GarlaFen
                     if (!response.Trim().StartsWith("OK"))
                     {
                         return false;
+                    }
+                    // The cache takes the new value only once the reader has accepted it.
+                    if (index != -1)
+                    {
+                        vars[index].Value = var.Value;
                     }
                     return true;
                 }
@@ -317,13 +316,16 @@ namespace GarlaFen
 
         public bool ApplyFormat(ConfigIdCodeFormat id)
         {
-            // Only FactoryDefaults is handled, and it reports success without checking the reply.
-            // The advertised _iso_time format returns false.
+            // FactoryDefaults succeeds when the reader replies OK; the advertised _iso_time format
+            // is the ID Code Format variable's first option.
             if (id == PredefinedConfigs.FactoryDefaults)
             {
                 string response;
-                _connection.Command("+Default" + "\r", 1500, out response, 250);
-                return true;
+                return _connection.Command("+Default" + "\r", 1500, out response, 250) && response.Trim().StartsWith("OK");
+            }
+            if (id == PredefinedConfigs._iso_time)
+            {
+                return SetVariable(new AFX100ConfigVariable(204, "0"));
             }
             return false;
         }
