@@ -334,9 +334,8 @@ namespace GarlaFen
             }
 
             val2 = val2.Trim();
-            // The time check accepts four characters, yet seconds are read at positions 4 and 5
-            // below. A reply of exactly four or five characters makes Substring throw.
-            if (val2.Length < 4)
+            // The time reply must hold at least HHmmss, six characters.
+            if (val2.Length < 6)
             {
                 return false;
             }
@@ -934,9 +933,7 @@ namespace GarlaFen
 
             if (id == PredefinedConfigs.FactoryDefaults)
             {
-                // The reply to load_defaults is not checked, and success is always reported.
-                _connection.Command("load_defaults\r", 1000, out resp, 250);
-                return true;
+                return _connection.Command("load_defaults\r", 1000, out resp, 250) && resp.Contains("OK");
             }
 
             DorlaviaPredefinedConfigVars cfg = null;
@@ -1105,9 +1102,9 @@ namespace GarlaFen
             //This will add all the der items to the list
             foreach (string it in list.DataEntries)
             {
-                // Failures adding individual items are ignored, so true can come back with a
-                // partially filled list.
-                AddDataEntryItem(list.Index, it);
+                // The first item the reader does not take makes the list incomplete.
+                if (!AddDataEntryItem(list.Index, it))
+                    return false;
             }
 
             return true;
@@ -1204,8 +1201,9 @@ namespace GarlaFen
             set
             {
                 string resp;
-                // The write's result is not checked, so a failed write is not reported.
-                _connection.Command(String.Format("vw 344 {0}\r", (value ? "1" : "0")), 2000, out resp, 250);
+                // A setter cannot return false, so a failed write throws.
+                if (!_connection.Command(String.Format("vw 344 {0}\r", (value ? "1" : "0")), 2000, out resp, 250) || !resp.Contains("OK"))
+                    throw new Exception("vw 344 command failed");
             }
         }
         #endregion
@@ -1323,7 +1321,9 @@ namespace GarlaFen
             // The HID bootloader is addressed by these fixed USB VID and PID values.
             f1 = new HIDBootLoader.Form1(VID, PID, true);
             f1.filename = filename;
-            return (f1.ShowDialog() == DialogResult.OK);
+            DialogResult result = f1.ShowDialog();
+            f1.Dispose();
+            return (result == DialogResult.OK);
         }
     }
 
