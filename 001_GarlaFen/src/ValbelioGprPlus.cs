@@ -330,9 +330,9 @@ namespace GarlaFen
                 Match match = myRegex.Match(discoveredDevice);
                 if (myRegex.IsMatch(discoveredDevice))
                 {
-                    // Key is the address and value the name with quotes trimmed; Dictionary.Add
-                    // throws if the same address appears twice.
-                    devices.Add(match.Groups[1].Value, match.Groups[2].Value.Trim(new char[] { '"' }));
+                    // Key is the address and value the name with quotes trimmed; an address
+                    // listed twice keeps its last name.
+                    devices[match.Groups[1].Value] = match.Groups[2].Value.Trim(new char[] { '"' });
                 }
 
             }
