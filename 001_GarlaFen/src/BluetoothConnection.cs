@@ -239,9 +239,8 @@ namespace GarlaFen
 		}
 
 		/// <summary>
-		/// A positive length reads that many chars only when strictly more than that are waiting;
-		/// when exactly that many are waiting it returns "". A negative length returns everything
-		/// buffered; 0 always returns "".
+		/// A positive length reads that many chars once at least that many are waiting, else
+		/// returns "". A negative length returns everything buffered; 0 always returns "".
 		/// </summary>
 		public override string ReceivedString(int length)
 		{
@@ -249,7 +248,7 @@ namespace GarlaFen
 			{
 				lock (port)
 				{
-					if (length > 0 && port.BytesToRead > length)
+					if (length > 0 && port.BytesToRead >= length)
 					{
 						char[] buffer = new char[length];
 						port.Read(buffer, 0, length);
@@ -309,7 +308,7 @@ namespace GarlaFen
 
 			try
 			{
-				RegistryKey prtKey = Registry.LocalMachine.OpenSubKey("HARDWARE").OpenSubKey("DEVICEMAP").OpenSubKey("SERIALCOMM");
+				RegistryKey prtKey = Registry.LocalMachine.OpenSubKey("HARDWARE\\DEVICEMAP\\SERIALCOMM");
 				string[] sPortNames = prtKey.GetValueNames();
 				foreach (string sPort in sPortNames)
 				{
