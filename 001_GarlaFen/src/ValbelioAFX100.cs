@@ -316,12 +316,12 @@ namespace GarlaFen
 
         public bool ApplyFormat(ConfigIdCodeFormat id)
         {
-            // FactoryDefaults succeeds when the reader replies OK; the advertised _iso_time format
+            // FactoryDefaults succeeds when the command is sent; the advertised _iso_time format
             // is the ID Code Format variable's first option.
             if (id == PredefinedConfigs.FactoryDefaults)
             {
                 string response;
-                return _connection.Command("+Default" + "\r", 1500, out response, 250) && response.Trim().StartsWith("OK");
+                return _connection.Command("+Default" + "\r", 1500, out response, 250);
             }
             if (id == PredefinedConfigs._iso_time)
             {

@@ -51,6 +51,7 @@ namespace GarlaFen
             Form1 proto = new Form1(VID, PID, true);
             proto.filename = filename;
             DialogResult result = proto.ShowDialog();
+            proto.Dispose();
             // Success means the dialog closed with OK.
             return result == DialogResult.OK;
         }
@@ -70,6 +71,7 @@ namespace GarlaFen
             Form1 proto = new Form1(VID, PID, true);
             proto.filename = filename;
             DialogResult result = proto.ShowDialog();
+            proto.Dispose();
             return result == DialogResult.OK;
         }
 

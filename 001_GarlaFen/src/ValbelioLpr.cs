@@ -402,7 +402,8 @@ namespace GarlaFen
                     reader.Disconnect(false);
 
             Form1 sw_update = new Form1(VID, PID, true) { filename = filename };
-            return sw_update.ShowDialog() == DialogResult.OK;
+            using (sw_update)
+                return sw_update.ShowDialog() == DialogResult.OK;
         }
 
         /// <summary>
@@ -411,7 +412,8 @@ namespace GarlaFen
         public static bool ForceReprogram(string filename)
         {
             Form1 sw_update = new Form1(VID, PID, true) { filename = filename };
-            return sw_update.ShowDialog() == DialogResult.OK;
+            using (sw_update)
+                return sw_update.ShowDialog() == DialogResult.OK;
         }
 
         public static bool ReadyToReprogram()
