@@ -65,6 +65,38 @@ namespace Tests
 			}
 		}
 
+		// J3: an entry the reader refuses ("+5") is still a change at the next Apply, which sends it again.
+		[Fact]
+		public void J3_RefusedEntryIsSentAgain()
+		{
+			using (new SimulatedReader("gprplus", "COM503"))
+			{
+				Assert.True(ReaderManager.Instance.TestNewConnection(new ReaderCom("COM503", 9600)));
+				frmReaderSettings form = OpenSettings();
+				AppTests.WaitFor(() => form.Controls.Find("92", true).Length > 0);
+				AppTests.Find<LabeledBox>(form, "92").Value = "+5";
+				Button apply = AppTests.Find<Button>(form, "btnApplySettings");
+				apply.PerformClick();
+				apply.PerformClick();
+				Assert.Equal(1, AppTests.Find<ProgressBar>(form, "progressBar").Maximum);
+				form.Close();
+				ReaderManager.Instance.RemoveDevice();
+			}
+		}
+
+		// J3: a byte array entry is whole bytes: an odd number of hex digits is flagged, not taken as a change.
+		[Fact]
+		public void J3_OddHexDigitsAreFlagged()
+		{
+			ConfigUI ui = new ConfigUI(new DorlaviaConfigVariable("400\t1.1.1\t6\t2\t8\tKey\t0011"));
+			LabeledBox box = (LabeledBox)ui.InputControl;
+			box.Value = "00112";
+			Assert.True(box.Error);
+			Assert.False(ui.Modified);
+			box.Value = "001122";
+			Assert.True(ui.Modified);
+		}
+
 		// J3: the Format task runs from its button, and its messages do not hold it: with "Formatting..." left
 		// open past the reader's 10 s ping, it still ends in "Format complete", each message shown once, in order.
 		[Fact]

@@ -147,10 +147,12 @@ namespace PetReader_SW
                 input.Error = true;
                 return;
             }
-            // Min and Max count bytes here, at two hex digits each. For example, Min 4 and Max 8
-            // allow 8 to 16 characters. The 2L makes the product a long.
+            // Min and Max count bytes here, at two hex digits each, and only whole bytes pass. For
+            // example, Min 4 and Max 8 allow 8, 10, ... 16 characters. The 2L makes the product a
+            // long.
             if (input.Value.Length < Variable.Min * 2L ||
-                input.Value.Length > Variable.Max * 2L)
+                input.Value.Length > Variable.Max * 2L ||
+                input.Value.Length % 2 != 0)
             {
                 input.Error = true;
                 return;
@@ -214,7 +216,8 @@ namespace PetReader_SW
                 return;
             }
             if (field.Length < Variable.Min * 2L ||
-                field.Length > Variable.Max * 2L)
+                field.Length > Variable.Max * 2L ||
+                field.Length % 2 != 0)
             {
                 input.Error = true;
                 return;

@@ -292,7 +292,7 @@ namespace PetReader_SW
             }
             catch (Exception ex)
             {
-                config_list = null;
+                config_list.Clear();
                 message = "Download configuration failed." + Environment.NewLine + ex.Message;
             }
             download_config_complete(success, message);
@@ -373,9 +373,11 @@ namespace PetReader_SW
                 }
                 #endregion Check
             }
-            // Old groups are removed first. Groups stack from y = 10, each 10 taller than its
-            // content and 20 apart, and all are as wide as the widest control plus 20; heights 50
-            // and 80 become 60 and 90, placed at y = 10 and y = 90.
+            // Old groups are disposed and removed first. Groups stack from y = 10, each 10 taller
+            // than its content and 20 apart, and all are as wide as the widest control plus 20;
+            // heights 50 and 80 become 60 and 90, placed at y = 10 and y = 90.
+            foreach (Control old in panelBasicConfig.Controls.Cast<Control>().ToList())
+                old.Dispose();
             panelBasicConfig.Controls.Clear();
             int GroupY = 10;
             foreach (var tar in m.Values)
@@ -438,15 +440,20 @@ namespace PetReader_SW
             DialogResult r = MessageBox.Show(this, message.ToString(), Resource_Labels.ConfigRS420_m_general, MessageBoxButtons.YesNo, MessageBoxIcon.Question);
             if (r != DialogResult.Yes) { return; }
             
-            // Value is set before SetVariable, so the variable holds the new value even if the
-            // write fails; only successful writes clear the modified mark and count.
+            // Value is set before SetVariable and put back if the write fails, so a later Apply
+            // sends it again; only successful writes clear the modified mark and count.
             foreach (var v in configChanges)
             {
+                string old_value = v.Key.Variable.Value;
                 v.Key.Variable.Value = v.Value;
                 if (((IReaderConfig)reader).SetVariable(v.Key.Variable))
                 {
                     v.Key.ResetModified();
                     changeCount++;
+                }
+                else
+                {
+                    v.Key.Variable.Value = old_value;
                 }
             }
             if (changeCount > 0)
@@ -564,6 +571,8 @@ namespace PetReader_SW
             progressBar.PerformStep();
             foreach (var v in configChanges)
             {
+                // A failed write puts the old value back, so a later Apply sends the entry again.
+                string old_value = v.Key.Variable.Value;
                 v.Key.Variable.Value = v.Value;
                 if (((IReaderConfig)reader).SetVariable(v.Key.Variable))
                 {
@@ -573,6 +582,10 @@ namespace PetReader_SW
                     {
                         progressBar.PerformStep();
                     }
+                }
+                else
+                {
+                    v.Key.Variable.Value = old_value;
                 }
             }
             if (changeCount > 0)
