@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -65,6 +66,31 @@ namespace Tests
 				Publish("0.9.0");
 				Assert.Equal("", CheckFromMainWindow(out downloaded));
 				Assert.Null(downloaded);
+			}
+			finally
+			{
+				Directory.Delete(firmware, true);
+			}
+		}
+
+		// J7: a window closed while its download runs hears nothing more of it.
+		[Fact]
+		public void J7_ClosedWindowIsNotToldOfItsDownload()
+		{
+			try
+			{
+				Publish("9.0.0");
+				SoftwareUpdater updater = new SoftwareUpdater("PetReaderSW", "1.0.0", Comparer<string>.Default);
+				bool done = false, told = false;
+				frmSoftwareUpdate form = new frmSoftwareUpdate(updater, "");
+				form.UpdateDownloaded += (s, a) => told = true;
+				updater.DownloadComplete += (s, a) => { done = true; File.Delete(a.Filename); };
+				form.Show();
+				form.Close();
+				updater.StartDownload(Path.Combine(firmware, "PetReaderSW", "9.0.0", "Setup.exe"));
+				AppTests.WaitFor(() => done);
+				Application.DoEvents();
+				Assert.False(told);
 			}
 			finally
 			{

@@ -121,9 +121,8 @@ namespace PetReader_SW
             try
             {
                 WebClient client = new WebClient();
-                Stream xmlStream = client.OpenRead(fwUrl + softwarename + "/versions.xml");
-                nv = checkxmlReaders(xmlStream);
-                xmlStream.Close();
+                using (Stream xmlStream = client.OpenRead(fwUrl + softwarename + "/versions.xml"))
+                    nv = checkxmlReaders(xmlStream);
             }
             catch (System.Exception exc)
             {
@@ -138,9 +137,8 @@ namespace PetReader_SW
                 try
                 {
                     WebClient client = new WebClient();
-                    Stream xmlStream = client.OpenRead(fwUrl + softwarename + "/versions.xml");
-                    nv = checkxmlReaders(xmlStream);
-                    xmlStream.Close();
+                    using (Stream xmlStream = client.OpenRead(fwUrl + softwarename + "/versions.xml"))
+                        nv = checkxmlReaders(xmlStream);
 
                     // check that there is a newer version
                     if (version_compare.Compare(nv.version, current_ver) <= 0)

@@ -38,7 +38,7 @@ namespace PetReader_SW
             updater = supdater;
             lblCurrentVersion.Text = info;
             // These handlers may run on a thread other than the UI thread, so each one first
-            // re-posts itself through BeginInvoke.
+            // re-posts itself through BeginInvoke; Dispose removes them.
             updater.Progress += updater_Progress;
             updater.DownloadComplete += updater_DownloadComplete;
             start_update_check();
@@ -87,6 +87,9 @@ namespace PetReader_SW
 
         private void find_updates_complete(bool update_available, SoftwareUpdater.UpdateInformation update)
         {
+            // A window closed before the check returned takes no result.
+            if (IsDisposed)
+                return;
             if (InvokeRequired)
             {
                 // Queues the same call with the same arguments on the UI thread and returns at
@@ -203,6 +206,8 @@ namespace PetReader_SW
         {
             if (disposing)
             {
+                updater.Progress -= updater_Progress;
+                updater.DownloadComplete -= updater_DownloadComplete;
                 if (components != null)
                 {
                     components.Dispose();
