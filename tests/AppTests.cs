@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using GarlaFen;
@@ -149,6 +150,28 @@ namespace Tests
 				Assert.Contains(Resource_Labels.ConnectionBusy, status.Text);
 				Assert.Equal(LangManager.GetLabel("lblReader.Text"), active.Text);
 			}
+		}
+
+		// An exception that a window's handler leaves to the program is shown with its message.
+		[Fact]
+		public void UiExceptionIsShown()
+		{
+			string shown = null;
+			using (var timer = new System.Windows.Forms.Timer { Interval = 100 })
+			{
+				timer.Tick += (s, e) =>
+				{
+					foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
+					{
+						shown = (string)box.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(box);
+						box.Close();
+					}
+				};
+				timer.Start();
+				typeof(Program).GetMethod("Application_ThreadException", BindingFlags.NonPublic | BindingFlags.Static)
+					.Invoke(null, new object[] { null, new ThreadExceptionEventArgs(new InvalidOperationException("Port closed")) });
+			}
+			Assert.Equal("Port closed", shown);
 		}
 
 		// J8: a language switch changes the window's texts and is saved.

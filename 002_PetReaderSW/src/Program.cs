@@ -37,6 +37,7 @@ namespace PetReader_SW
 
         static void Application_ThreadException(object sender, ThreadExceptionEventArgs e)
         {
+            MessageBox.Show(e.Exception.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
         }
     }
 }
