@@ -82,6 +82,29 @@ namespace Tests
 			}
 		}
 
+		// J6: a scan on a reader that has gone gives the discover button back and says why.
+		[Fact]
+		public void J6_FailedScanGivesTheButtonBack()
+		{
+			using (new SimulatedReader("gprplus", "COM502"))
+			{
+				Assert.True(ReaderManager.Instance.TestNewConnection(new ReaderCom("COM502", 9600)));
+				using (frmBluetoothDiscovering form = new frmBluetoothDiscovering())
+				{
+					form.Show();
+					ReaderManager.Instance.RemoveDevice();
+					Button discover = AppTests.Find<Button>(form, "btBluetoothDiscover");
+					shown.Clear();
+					using (Answer(form, ""))
+					{
+						discover.PerformClick();
+						AppTests.WaitFor(() => discover.Enabled && shown.Count == 1);
+					}
+					shown.Clear();
+				}
+			}
+		}
+
 		// J6: pairing a device the reader found makes the reader master of that address, and its name is kept in device_list.xml.
 		[Fact]
 		public void J6_PairingSetsTheReadersPartnerAndRemembersItsName()

@@ -180,9 +180,13 @@ namespace PetReader_SW
 
         private void BGW_Connection_DoWork(object sender, DoWorkEventArgs e)
         {
-            System.Windows.Forms.Application.UseWaitCursor = true;
-            this.UseWaitCursor = true;
-            System.Windows.Forms.Application.DoEvents();
+            // The cursor is the UI thread's, so it is set there.
+            this.Invoke((MethodInvoker)(() =>
+            {
+                System.Windows.Forms.Application.UseWaitCursor = true;
+                this.UseWaitCursor = true;
+                System.Windows.Forms.Application.DoEvents();
+            }));
             // 0 is the success code for pair_device; connect_reader overwrites it with a bool.
             e.Result = 0;
             switch (CommCmd)

@@ -80,6 +80,7 @@ namespace PetReader_SW
             // bgWorkerBluetoothDiscover
             // 
             this.bgWorkerBluetoothDiscover.DoWork += new System.ComponentModel.DoWorkEventHandler(this.bgWorkerBluetoothDiscover_DoWork);
+            this.bgWorkerBluetoothDiscover.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(this.bgWorkerBluetoothDiscover_RunWorkerCompleted);
             // 
             // btClose
             // 

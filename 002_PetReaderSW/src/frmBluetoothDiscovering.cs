@@ -221,7 +221,7 @@ namespace PetReader_SW
         {
             lvDevicesFound.Items.Clear();
             // Refresh repaints the emptied list before the scan starts; the button is re-enabled
-            // inside DoWork's Invoke.
+            // inside DoWork's Invoke, or on completion when the scan threw.
             this.Refresh();
 
             btBluetoothDiscover.Enabled = false;
@@ -338,6 +338,20 @@ namespace PetReader_SW
                     }
                 }
             }));
+        }
+
+        /// <summary>
+        /// A scan that threw never reached the Invoke above, so the cursor and the button come back
+        /// here and the error is shown.
+        /// </summary>
+        private void bgWorkerBluetoothDiscover_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+        {
+            if (e.Error != null)
+            {
+                this.Cursor = Cursors.Default;
+                btBluetoothDiscover.Enabled = true;
+                MessageBox.Show(this, e.Error.Message, Resource_Labels.MessageBoxBlueTooth_title, MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
         }
 
         #endregion
