@@ -23,14 +23,14 @@ namespace GarlaFen
 
 			ReaderSerial.GetAllPortList(portList, extras);
 
-			int tgoal = portList.Count;
+			int remaining = portList.Count;
 			int index = 0;
 			retval = new Collection<string>();
-			while (tgoal > 0)
+			while (remaining > 0)
 			{
 				string item = portList[index++];
 				retval.Add(item);
-				tgoal--;
+				remaining--;
 			}
 
 			return retval;
@@ -62,14 +62,14 @@ namespace GarlaFen
 
 			ReaderSerial.GetAllPortList(portList, extras);
 
-			int tgoal = portList.Count;
+			int remaining = portList.Count;
 			int index = 0;
 			retval = new Collection<string>();
-			while (tgoal > 0)
+			while (remaining > 0)
 			{
 				string item = portList[index++];
 				retval.Add(item);
-				tgoal--;
+				remaining--;
 			}
 
 			return retval;
@@ -96,14 +96,14 @@ namespace GarlaFen
 
 			ReaderSerial.GetAllPortList(portList);
 
-			int tgoal = portList.Count;
+			int remaining = portList.Count;
 			int index = 0;
 			retval = new Collection<string>();
-			while (tgoal > 0)
+			while (remaining > 0)
 			{
 				string item = portList[index++];
 				retval.Add(item);
-				tgoal--;
+				remaining--;
 			}
 
 			return retval;

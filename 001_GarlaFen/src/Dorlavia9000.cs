@@ -120,9 +120,7 @@ namespace GarlaFen
 			if (!connection.Command("V\r", 500, out reply, 50))
 				return false;
             Regex r = new Regex(@"02\.\d{2}\.\d{2}\.\d{3}\w*, \d{1,2}/\d{1,2}/\d{4}");
-            bool isMatch = false;
-            if (r.IsMatch(reply)) isMatch = true;
-            return isMatch;
+            return r.IsMatch(reply);
 		}
 
 		protected override void closing_connection()
@@ -369,8 +367,8 @@ namespace GarlaFen
 				return false;
 			if (!reply.StartsWith("OK"))
 				return false;
-			char[] seperators = { ':', ' ', '.', '(', ')' };
-			string[] parts = reply.Split(seperators);
+			char[] separators = { ':', ' ', '.', '(', ')' };
+			string[] parts = reply.Split(separators);
 			// Converts a 12-hour reply to 24 hours: 3 PM becomes 15, 12 PM stays 12 and 12 AM
 			// becomes 0.
 			if (parts[3].Contains("PM"))
@@ -460,7 +458,7 @@ namespace GarlaFen
 			List<IConfigVariable> RetVal = new List<IConfigVariable>();
 			foreach (DorlaviaConfigVariable av in vars)
 			{
-				if (basic_var_ids.Contains((int) av.ID))
+				if (basic_var_ids.Contains(av.ID))
 					RetVal.Add(DorlaviaConfigVariable.CopyToGroup(av, "Reader Settings"));
 			}
 			return RetVal;
@@ -472,27 +470,27 @@ namespace GarlaFen
 		/// ApplyFormat runs each entry's comma-separated commands in order. Several formats share
 		/// the same commands.
 		/// </summary>
-		private static Dorlavia9000PredefinedConigVars [] format_vars = new Dorlavia9000PredefinedConigVars[]{
-			new Dorlavia9000PredefinedConigVars() { format = PredefinedConfigs.FactoryDefaults_6000, comm_str = "load_defaults ns"}, 
-			new Dorlavia9000PredefinedConigVars() { format = PredefinedConfigs.FactoryDefaults_8030, comm_str = "load_defaults nde"}, 
-			new Dorlavia9000PredefinedConigVars() { format = PredefinedConfigs.FactoryDefaults_9030, comm_str = "load_defaults de"}, 
-			new Dorlavia9000PredefinedConigVars() { format = PredefinedConfigs.FactoryDefaults_9060, comm_str = "load_defaults de"}, 
-			new Dorlavia9000PredefinedConigVars() { format = PredefinedConfigs._15digit, comm_str = "vw 124 3"},
-			new Dorlavia9000PredefinedConigVars() { format = PredefinedConfigs._16digit, comm_str = "vw 124 4"},
-			new Dorlavia9000PredefinedConigVars() { format = PredefinedConfigs._27digit, comm_str = "vw 124 2"},
-			new Dorlavia9000PredefinedConigVars() { format = PredefinedConfigs._iso_time, comm_str = "vw 124 7"},
-			new Dorlavia9000PredefinedConigVars() { format = PredefinedConfigs._iso_notime, comm_str = "vw 124 6"},
-			new Dorlavia9000PredefinedConigVars() { format = PredefinedConfigs._hex, comm_str = "vw 124 5"},
-			new Dorlavia9000PredefinedConigVars() { format = PredefinedConfigs._computer, comm_str = "vw 95 4"},
-			new Dorlavia9000PredefinedConigVars() { format = PredefinedConfigs._tru_test15, comm_str = "vw 95 4,vw 124 3,vw 29 1"},
-			new Dorlavia9000PredefinedConigVars() { format = PredefinedConfigs._tru_test16, comm_str = "vw 95 4,vw 124 4,vw 29 1"},
-			new Dorlavia9000PredefinedConigVars() { format = PredefinedConfigs._zebra_printer, comm_str = "vw 95 4,vw 124 4,vw 29 1"},
-			new Dorlavia9000PredefinedConigVars() { format = PredefinedConfigs._country_uruguay, comm_str = "vw 124 3"},
-			new Dorlavia9000PredefinedConigVars() { format = PredefinedConfigs._country_us, comm_str = "vw 124 3"},
+		private static Dorlavia9000PredefinedConfigVars [] format_vars = new Dorlavia9000PredefinedConfigVars[]{
+			new Dorlavia9000PredefinedConfigVars() { format = PredefinedConfigs.FactoryDefaults_6000, comm_str = "load_defaults ns"}, 
+			new Dorlavia9000PredefinedConfigVars() { format = PredefinedConfigs.FactoryDefaults_8030, comm_str = "load_defaults nde"}, 
+			new Dorlavia9000PredefinedConfigVars() { format = PredefinedConfigs.FactoryDefaults_9030, comm_str = "load_defaults de"}, 
+			new Dorlavia9000PredefinedConfigVars() { format = PredefinedConfigs.FactoryDefaults_9060, comm_str = "load_defaults de"}, 
+			new Dorlavia9000PredefinedConfigVars() { format = PredefinedConfigs._15digit, comm_str = "vw 124 3"},
+			new Dorlavia9000PredefinedConfigVars() { format = PredefinedConfigs._16digit, comm_str = "vw 124 4"},
+			new Dorlavia9000PredefinedConfigVars() { format = PredefinedConfigs._27digit, comm_str = "vw 124 2"},
+			new Dorlavia9000PredefinedConfigVars() { format = PredefinedConfigs._iso_time, comm_str = "vw 124 7"},
+			new Dorlavia9000PredefinedConfigVars() { format = PredefinedConfigs._iso_notime, comm_str = "vw 124 6"},
+			new Dorlavia9000PredefinedConfigVars() { format = PredefinedConfigs._hex, comm_str = "vw 124 5"},
+			new Dorlavia9000PredefinedConfigVars() { format = PredefinedConfigs._computer, comm_str = "vw 95 4"},
+			new Dorlavia9000PredefinedConfigVars() { format = PredefinedConfigs._tru_test15, comm_str = "vw 95 4,vw 124 3,vw 29 1"},
+			new Dorlavia9000PredefinedConfigVars() { format = PredefinedConfigs._tru_test16, comm_str = "vw 95 4,vw 124 4,vw 29 1"},
+			new Dorlavia9000PredefinedConfigVars() { format = PredefinedConfigs._zebra_printer, comm_str = "vw 95 4,vw 124 4,vw 29 1"},
+			new Dorlavia9000PredefinedConfigVars() { format = PredefinedConfigs._country_uruguay, comm_str = "vw 124 3"},
+			new Dorlavia9000PredefinedConfigVars() { format = PredefinedConfigs._country_us, comm_str = "vw 124 3"},
 		};
 
 
-		internal class Dorlavia9000PredefinedConigVars
+		internal class Dorlavia9000PredefinedConfigVars
 		{
 			public ConfigIdCodeFormat format;
 			public string comm_str;
@@ -531,7 +529,7 @@ namespace GarlaFen
 		{
 			string[] comms = null;
 			// There is no break, so if a format were listed twice the last match would win.
-			foreach (Dorlavia9000PredefinedConigVars var in format_vars)
+			foreach (Dorlavia9000PredefinedConfigVars var in format_vars)
 				if (var.format == id)
 					comms = var.comm_str.Split(',');
 

@@ -250,16 +250,16 @@ namespace GarlaFen
                                 // convert the received time stamp bytes to a date
                                 try
                                 {
-                                    switch ((int)data_type)
+                                    switch (data_type)
                                     {
-                                        case (int)eDataType.eDataType_TimeStampDorlavia:
+                                        case eDataType.eDataType_TimeStampDorlavia:
                                             // Four big-endian bytes of seconds since the Unix
                                             // epoch, giving a UTC time; e.g. 00 00 0E 10 is 3600,
                                             // 1970-01-01 01:00.
                                             int tsa = (d_time[0] << 24) + (d_time[1] << 16) + (d_time[2] << 8) + d_time[3];
                                             tstamp = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddSeconds(tsa);
                                             break;
-                                        case (int)eDataType.eDataType_TimeStampValbelio:
+                                        case eDataType.eDataType_TimeStampValbelio:
                                             // Six BCD bytes already converted: year offset from
                                             // 2000, month, day, hour, minute, second; the result
                                             // has unspecified kind.
@@ -328,8 +328,8 @@ namespace GarlaFen
         //--------------------------------------------------------------------------
         {
             // Each nibble is one decimal digit: 0x59 gives 5*10+9 = 59.
-            int ms = (bcd & (int)0xf0) >> 4;
-            int ls = (bcd & (int)0x0f);
+            int ms = (bcd & 0xf0) >> 4;
+            int ls = (bcd & 0x0f);
             return (byte)((ms * 10) + ls);
         }
 
@@ -341,8 +341,7 @@ namespace GarlaFen
         {
             // Country code is 10 bits: all of byte 5 above the top two bits of byte 4. E.g. byte5
             // 0x01, byte4 0xC0 gives 0x1C0 >> 6 = 7.
-            int cc = ((tag[5] << 8) + (tag[4] & 0xC0)) >> 6;
-            return cc;
+            return ((tag[5] << 8) + (tag[4] & 0xC0)) >> 6;
         }
 
         //--------------------------------------------------------------------------
@@ -494,15 +493,15 @@ namespace GarlaFen
         {
             string Retstring = "";
             int i;
-            string HExValue;
+            string HexValue;
             string UserMessage;
 
             UserMessage = "write_tag " + Id;
 
-            HExValue = ConvertDec_Hex(Number);
+            HexValue = ConvertDec_Hex(Number);
 
             //convert to hex and cahnge the string
-            UserMessage = UserMessage + "," + HExValue + ",";
+            UserMessage = UserMessage + "," + HexValue + ",";
 
             UserMessage = UserMessage + dorlavia_upload_timestamp_format(dt);
 

@@ -48,10 +48,7 @@ namespace GarlaFen
             if (index < 0 || rx.Length < index + 12)
                 return false;
             version = rx.Substring(index, 12);
-            bool ret = false;           
-            
-            if (rxVersion.IsMatch(version)) ret = true;
-            return ret;
+            return rxVersion.IsMatch(version);
         }
 
         //--------------------------------------------------------------------------
@@ -103,7 +100,7 @@ namespace GarlaFen
             {
                 int eol = rx.IndexOf('\r');
                 if (eol < 0) eol = rx.Length;
-                GetFileFormLine(rx.Substring(0, eol), count++);
+                GetFileFromLine(rx.Substring(0, eol), count++);
                 rx = rx.Substring(eol).Trim();
             }
 
@@ -111,7 +108,7 @@ namespace GarlaFen
         }
 
         //-----------------------------------------------------------------------------
-        private void GetFileFormLine(string line, int count)
+        private void GetFileFromLine(string line, int count)
         //-----------------------------------------------------------------------------
         {
             if (line.Contains("Session "))
@@ -121,7 +118,7 @@ namespace GarlaFen
                 if ((session != null) && (session.Count > 0))
                 {
                     session_data.Add(session);
-                    session_num = GetSessionIdFromSesionLine(session_line_saved);
+                    session_num = GetSessionIdFromSessionLine(session_line_saved);
                     files.Add(new ReaderFile(session_line_saved,
                                  session_num, null, session.Count, null));
                 }
@@ -137,7 +134,7 @@ namespace GarlaFen
 
         //-----------------------------------------------------------------------------
         // get the session id from the line
-        private int GetSessionIdFromSesionLine(String line)
+        private int GetSessionIdFromSessionLine(String line)
         //-----------------------------------------------------------------------------
         {
             session_num = 0;
@@ -162,7 +159,7 @@ namespace GarlaFen
             if ((session != null) && (session.Count > 0))
             {
                 session_data.Add(session);
-                session_num = GetSessionIdFromSesionLine(session_line_saved);
+                session_num = GetSessionIdFromSessionLine(session_line_saved);
                 files.Add(new ReaderFile(session_line_saved,
                                 session_num, null, session.Count, null));
             }

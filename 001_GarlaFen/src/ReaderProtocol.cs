@@ -241,7 +241,7 @@ namespace GarlaFen
         /// All bits are set, so the getters give animal bit on, CCode 1023 and ID 0x3FFFFFFFFF; any
         /// tag with those three values equals Empty and prints as an empty string.
         /// </summary>
-        public static readonly RFIDTag Empty = new RFIDTag((UInt64)0xFFFFFFFFFFFFFFFF);
+        public static readonly RFIDTag Empty = new RFIDTag(0xFFFFFFFFFFFFFFFF);
 
         public static implicit operator Int64(RFIDTag tag)
         {

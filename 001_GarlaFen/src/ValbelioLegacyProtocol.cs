@@ -131,7 +131,7 @@ namespace GarlaFen
                             {
                                 if (responseLine != "")
                                 {
-                                    if (GetFileFormLine(responseLine))
+                                    if (GetFileFromLine(responseLine))
                                     {
                                         // Progress counts parsed lines against the line total from
                                         // "l", so lines that start a new session also count.
@@ -174,7 +174,7 @@ namespace GarlaFen
         /// <summary>
         /// Parse one line of the "G" response into the current session
         /// </summary>
-        private bool GetFileFormLine(string line)
+        private bool GetFileFromLine(string line)
         {
             DateTime? date = null;
             const int MAX_COUNT = 4;

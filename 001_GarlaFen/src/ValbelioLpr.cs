@@ -57,8 +57,8 @@ namespace GarlaFen
                 }
                 else
                 {
-                    if (vars.Find(n => { return (int)n.ID == 306; }) != null)
-                        result = vars.Find(n => { return (int)n.ID == 306; }).Value;
+                    if (vars.Find(n => { return n.ID == 306; }) != null)
+                        result = vars.Find(n => { return n.ID == 306; }).Value;
                     else return string.Empty;
                 }
 
@@ -311,9 +311,9 @@ namespace GarlaFen
                 }
 
                 // A variable listed in neither id list is left out of the basic view.
-                if (basic_var_ids.Contains((int)avar.ID))
+                if (basic_var_ids.Contains(avar.ID))
                     bvars.Add(DorlaviaConfigVariable.CopyToGroup(tvar, Translations.LPR_Group_Reader_Settings));
-                else if (bluetooth_var_ids.Contains((int)avar.ID)){
+                else if (bluetooth_var_ids.Contains(avar.ID)){
                     bvars.Add(DorlaviaConfigVariable.CopyToGroup(tvar, Translations.LPR_Group_Bluetooth_Settings));
                 }
             }

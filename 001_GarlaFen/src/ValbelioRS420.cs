@@ -429,7 +429,7 @@ namespace GarlaFen
 
             // The variable list is loaded on demand so that variable 300 can be found.
             if (vars == null || vars.Count < 1) { GetVariables(); }
-            if (vars.Find(delegate(IConfigVariable n) { return (int)n.ID == 300; }) != null) { langVar = vars.Find(delegate(IConfigVariable n) { return (int)n.ID == 300; }); }
+            if (vars.Find(delegate(IConfigVariable n) { return n.ID == 300; }) != null) { langVar = vars.Find(delegate(IConfigVariable n) { return n.ID == 300; }); }
             else return;
 
             // A language code outside these four leaves langVar's value as it was, and that value
@@ -532,7 +532,7 @@ namespace GarlaFen
             for (int i = 0; i < vars.Count; i++)
             {
                 DorlaviaConfigVariable v = (DorlaviaConfigVariable)vars[i];
-                if ((int)v.ID == 309 && v.Type == ConfigVariableType.ByteArray)
+                if (v.ID == 309 && v.Type == ConfigVariableType.ByteArray)
                 {
                     string mac = "";
                     for (int j = 0; j < vars[i].Value.Length; j++)
@@ -584,11 +584,11 @@ namespace GarlaFen
             // group. The order follows the reader's variable order.
             foreach (DorlaviaConfigVariable v in vars)
             {
-                if (basic_var_ids.Contains((int)v.ID))
+                if (basic_var_ids.Contains(v.ID))
                 {
                     basic_vars.Add(DorlaviaConfigVariable.CopyToGroup(v, "Reader Settings"));
                 }
-                else if (bluetooth_var_ids.Contains((int)v.ID))
+                else if (bluetooth_var_ids.Contains(v.ID))
                 {
                     basic_vars.Add(DorlaviaConfigVariable.CopyToGroup(v, "Bluetooth Settings"));
                 }
