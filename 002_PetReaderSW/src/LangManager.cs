@@ -98,12 +98,11 @@ namespace PetReader_SW
         public static string GetLang()
         {
             // E.g. after SetLang("FR") this returns "fr".
-            return s_oCultureInfo.TwoLetterISOLanguageName.ToString();
+            return s_oCultureInfo.TwoLetterISOLanguageName;
         }
 
         public static void ApplyCulture(Form form)
         {
-            var currentCulture = Thread.CurrentThread.CurrentCulture;
             var resources = new ComponentResourceManager(form.GetType());
             // Only private instance fields declared on the form's own class are visited; inherited
             // and public fields are skipped.

@@ -277,8 +277,7 @@ namespace PetReader_SW
             if (Settings.Default.APP_sync_clock && device is IReaderClock)
             {
                 connection_message(Resource_Labels.SettingClock);
-                DateTime dt = DateTime.Now;
-                if (!((IReaderClock)device).SetClock(dt))
+                if (!((IReaderClock)device).SetClock(DateTime.Now))
                 {
                     connection_message(Resource_Labels.SettingClockFailed);
                 }

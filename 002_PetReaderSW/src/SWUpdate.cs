@@ -122,7 +122,7 @@ namespace PetReader_SW
             {
                 WebClient client = new WebClient();
                 using (Stream xmlStream = client.OpenRead(fwUrl + softwarename + "/versions.xml"))
-                    nv = checkxmlReaders(xmlStream);
+                    nv = ReadNewVersion(xmlStream);
             }
             catch (System.Exception exc)
             {
@@ -138,7 +138,7 @@ namespace PetReader_SW
                 {
                     WebClient client = new WebClient();
                     using (Stream xmlStream = client.OpenRead(fwUrl + softwarename + "/versions.xml"))
-                        nv = checkxmlReaders(xmlStream);
+                        nv = ReadNewVersion(xmlStream);
 
                     // check that there is a newer version
                     if (version_compare.Compare(nv.version, current_ver) <= 0)
@@ -163,8 +163,8 @@ namespace PetReader_SW
                 update.FileUri = fwUrl + softwarename + "/" + nv.version + "/" + nv.filename;
                 try
                 {
-                    WebClient client1 = new WebClient();
-                    update.Message = client1.DownloadString(fwUrl + softwarename + "/" + nv.version + "/" + nv.releasenotes);
+                    WebClient client = new WebClient();
+                    update.Message = client.DownloadString(fwUrl + softwarename + "/" + nv.version + "/" + nv.releasenotes);
                 }
                 catch (System.Exception exc)
                 {
@@ -209,15 +209,15 @@ namespace PetReader_SW
         }
         
         /// <summary>Checks an XML file for updates on the app and firmware</summary>
-        NewVersion checkxmlReaders(Stream stream)
+        NewVersion ReadNewVersion(Stream stream)
         {
-            string vers1="";
-            string company1="";
+            string product_version="";
+            string company="";
             object[] attribs = Assembly.GetExecutingAssembly().GetCustomAttributes(typeof(AssemblyCompanyAttribute), false);
             AssemblyCompanyAttribute myattrib = (AssemblyCompanyAttribute)attribs[0];
-            company1 = myattrib.Company;
+            company = myattrib.Company;
 
-            vers1 = Application.ProductVersion;  
+            product_version = Application.ProductVersion;  
 
             XmlTextReader xml = new XmlTextReader(stream);
             xml.XmlResolver = null;
@@ -243,15 +243,15 @@ namespace PetReader_SW
                             {
                                 case "COMPANY":
                                     nextversioninfo.company = xml.ReadElementContentAsString();
-                                    if (!(company1.StartsWith(nextversioninfo.company)) && !(nextversioninfo.company.ToLower() == "all"))
+                                    if (!(company.StartsWith(nextversioninfo.company)) && !(nextversioninfo.company.ToLower() == "all"))
                                     {
                                         nextversion = true;
                                     }
                                     break;
                                 case "REGION":
-                                    string vreg = xml.ReadElementContentAsString();
-                                    if (vreg == "Global")
-                                        nextversioninfo.localization = vreg;
+                                    string region = xml.ReadElementContentAsString();
+                                    if (region == "Global")
+                                        nextversioninfo.localization = region;
                                     break;
                                 case "PN":
                                     string hardware_comp_list = xml.ReadElementContentAsString();
@@ -260,7 +260,7 @@ namespace PetReader_SW
                                     break;
                                 case "SWMIN":
                                     nextversioninfo.min_sw_version = xml.ReadElementContentAsString();
-                                    if (IsNewerVersion(vers1, nextversioninfo.min_sw_version, false))                                        
+                                    if (IsNewerVersion(product_version, nextversioninfo.min_sw_version, false))                                        
                                         nextversioninfo.compatible_sw = false;
                                     else
                                         nextversioninfo.compatible_sw = true;

@@ -116,24 +116,24 @@ namespace PetReader_SW
         /// becomes "00:11:22:AA:BB:CC". An odd length leaves a single last character ("ABC" gives
         /// "AB:C"), and an empty input returns an empty string.
         /// </summary>
-        private string FormatAddressBluetooth(string AdddressBlutooth)
+        private string FormatAddressBluetooth(string address)
         {
-            char[] AdressStr = AdddressBlutooth.Trim().ToCharArray();
-            string FormatedStr = string.Empty;
+            char[] addressChars = address.Trim().ToCharArray();
+            string formatted = string.Empty;
             int i = 0;
-            foreach (var c in AdressStr)
+            foreach (var c in addressChars)
             {
                 i++;
                 // i counts characters within the current pair; on the third character it writes
                 // the colon and restarts the count at 1.
                 if (i > 2)
                 {
-                    FormatedStr += ":";
+                    formatted += ":";
                     i = 1;
                 }
-                FormatedStr += c.ToString();
+                formatted += c.ToString();
             }
-            return FormatedStr;
+            return formatted;
         }
 
         /// <summary>
@@ -223,29 +223,27 @@ namespace PetReader_SW
 
                     foreach (var dn in devicenames)
                     {
-                        ListViewItem item1 = new ListViewItem();
+                        ListViewItem item = new ListViewItem();
                         // Index 7 is the bluetooth.png image in m_imageList_Bluetooth.
-                        item1.ImageIndex = 7;
-                        item1.Text = dn;
+                        item.ImageIndex = 7;
+                        item.Text = dn;
                         // Each entry splits at the separator into name [0], port [1] and address
                         // [2].
-                        string[] skds = dn.Split(new char[] { '\x00B5' });
-                        item1.Text = skds[0];
-                        item1.SubItems.Add(skds[1] ?? "");
-                        item1.SubItems.Add(FormatAddressBluetooth(skds[2]));
-                        ListViewItem.ListViewSubItem item2 = new ListViewItem.ListViewSubItem();
-                        item2.Text = "";
-                        item1.UseItemStyleForSubItems = false;
+                        string[] fields = dn.Split(new char[] { '\x00B5' });
+                        item.Text = fields[0];
+                        item.SubItems.Add(fields[1] ?? "");
+                        item.SubItems.Add(FormatAddressBluetooth(fields[2]));
+                        item.UseItemStyleForSubItems = false;
                         this.Invoke((MethodInvoker)(() =>
                         {
-                            listBlutooth.Items.Add(item1);
+                            listBlutooth.Items.Add(item);
                         }));     
                     }
                     break;
                 case "pair_device":
                     // Snapshot of the serial connections before pairing, so the port that pairing
                     // adds can be found as the one missing from this list.
-                    var ports2 = new List<string>(ReaderBluetooth.AvailableConnections());
+                    var portsBefore = new List<string>(ReaderBluetooth.AvailableConnections());
                     if (!BlueToothClass.Pairbluetooth(_address, btpin))
                     {
                         // return error
@@ -263,19 +261,19 @@ namespace PetReader_SW
                     // loop blocks the worker thread, not the UI.
                     do
                     {
-                    } while ((ReaderBluetooth.AvailableConnections().Count() <= ports2.Count()) && (watch.ElapsedMilliseconds < 20000));
+                    } while ((ReaderBluetooth.AvailableConnections().Count() <= portsBefore.Count()) && (watch.ElapsedMilliseconds < 20000));
                     // An elapsed time under 20000 ms means the loop ended because a new port
                     // appeared.
                     if (watch.ElapsedMilliseconds < 20000)
                     {
                         // found the new connexion
-                        var ports3 = new List<string>(ReaderBluetooth.AvailableConnections());
-                        foreach (var port3 in ports3)
+                        var portsAfter = new List<string>(ReaderBluetooth.AvailableConnections());
+                        foreach (var port in portsAfter)
                         {
                             // The first port not in the snapshot becomes the reader's port.
-                            if (!ports2.Contains(port3))
+                            if (!portsBefore.Contains(port))
                             {
-                                _PortCom = port3;
+                                _PortCom = port;
                                 break;
                             }
                         }

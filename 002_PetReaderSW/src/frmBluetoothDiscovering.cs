@@ -20,7 +20,7 @@ using GarlaFen;
 namespace PetReader_SW
 {
     // Port COM only
-    // [PRO-80] Read Bluetooth Information from reader
+    // Read Bluetooth Information from reader
     public partial class frmBluetoothDiscovering : Form
     {
 
@@ -56,7 +56,7 @@ namespace PetReader_SW
                 // Loaded on first access; later reads return the same dictionary object.
                 if (null == _knownDeviceList)
                 {
-                    LoadDeviceDictionnary();
+                    LoadDeviceDictionary();
                 }
                 return _knownDeviceList;
             }
@@ -67,7 +67,7 @@ namespace PetReader_SW
         /// leaves it empty. Each entry is "address,name", so "AA:BB,Collar" gives key "AA:BB" and
         /// value "Collar". Dictionary.Add throws when an address is already present.
         /// </summary>
-        public static void LoadDeviceDictionnary()
+        public static void LoadDeviceDictionary()
         {
             if (null == _knownDeviceList)
             {
@@ -96,7 +96,7 @@ namespace PetReader_SW
         /// Writes the dictionary as a string array of "address,name" entries, replacing the file;
         /// does nothing if the dictionary was never created.
         /// </summary>
-        public static void SaveDeviceDictionnary()
+        public static void SaveDeviceDictionary()
         {
             List<string> strList = new List<string>();
 
@@ -259,7 +259,7 @@ namespace PetReader_SW
             else
                 _knownDeviceList.Add(selectedDevice.SubItems[columnDeviceAddress.Index].Text, selectedDevice.SubItems[columnDeviceName.Index].Text);
             // Saved immediately so the partner list survives a restart.
-            SaveDeviceDictionnary();
+            SaveDeviceDictionary();
 
             // set bold for listitem
             foreach (ListViewItem listitem in lvDevicesFound.Items)
@@ -331,10 +331,10 @@ namespace PetReader_SW
                 // into the address column that btBluetoothPair_Click reads back.
                 if (lastScan != null)
                 {
-                    foreach (KeyValuePair<string, string> devi in lastScan)
+                    foreach (KeyValuePair<string, string> device in lastScan)
                     {
-                        lvDevicesFound.Items.Add(devi.Value);
-                        lvDevicesFound.Items[lvDevicesFound.Items.Count - 1].SubItems.Add(devi.Key);
+                        lvDevicesFound.Items.Add(device.Value);
+                        lvDevicesFound.Items[lvDevicesFound.Items.Count - 1].SubItems.Add(device.Key);
                     }
                 }
             }));

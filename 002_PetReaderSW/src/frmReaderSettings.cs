@@ -229,10 +229,10 @@ namespace PetReader_SW
         {
             if (sender is CheckBox)
             {
-                var btn = (CheckBox)sender;
-                if (btn.Tag is ReaderProtocol.OptionTask)
+                var check = (CheckBox)sender;
+                if (check.Tag is ReaderProtocol.OptionTask)
                 {
-                    ((ReaderProtocol.OptionTask)btn.Tag).Value = btn.Checked;
+                    ((ReaderProtocol.OptionTask)check.Tag).Value = check.Checked;
                 }
             }
         }
@@ -337,7 +337,7 @@ namespace PetReader_SW
 
             panelBasicConfig.Dock = DockStyle.Fill;
 
-            Dictionary<string, GroupBox> m = new Dictionary<string, GroupBox>();
+            Dictionary<string, GroupBox> groups = new Dictionary<string, GroupBox>();
             GroupBox group = null;
             int Space = 10;
             int TotalXLength = 0;
@@ -349,20 +349,20 @@ namespace PetReader_SW
                 ui.InputModified += ui_InputModified;
                 config_controls.Add(ui);
 
-                if (m.ContainsKey(cfg.Group))
+                if (groups.ContainsKey(cfg.Group))
                 {
-                    group = m[cfg.Group];
+                    group = groups[cfg.Group];
                 }
                 else
                 {
                     group = new GroupBox() { Text = cfg.Group, Height = 20 };
-                    m.Add(cfg.Group, group);
+                    groups.Add(cfg.Group, group);
                 }
                 
                 ControlY = group.Height;
                 ui.InputControl.Location = new Point(Space, ControlY);
                 // Invoke runs the add on the form's thread; from the UI thread it runs at once.
-                this.Invoke((MethodInvoker)(() => group.Controls.Add((Control)ui.InputControl)));
+                this.Invoke((MethodInvoker)(() => group.Controls.Add(ui.InputControl)));
 
                 #region Check
                 ControlY += ui.InputControl.Height + 5;
@@ -380,14 +380,14 @@ namespace PetReader_SW
                 old.Dispose();
             panelBasicConfig.Controls.Clear();
             int GroupY = 10;
-            foreach (var tar in m.Values)
+            foreach (var groupBox in groups.Values)
             {
-                panelBasicConfig.Controls.Add((Control)tar);
+                panelBasicConfig.Controls.Add(groupBox);
 
-                tar.Location = new Point(10, GroupY);
-                tar.Width = TotalXLength + 20;
-                tar.Height = tar.Height + 10;
-                GroupY = GroupY + tar.Height + 20;
+                groupBox.Location = new Point(10, GroupY);
+                groupBox.Width = TotalXLength + 20;
+                groupBox.Height = groupBox.Height + 10;
+                GroupY = GroupY + groupBox.Height + 20;
             }
 
         }
@@ -409,9 +409,7 @@ namespace PetReader_SW
         private void m_buttApply_Click(object sender, EventArgs e)
         {
             var message = new StringBuilder();
-            var configTime = DateTime.Now;
             int changeCount = 0;
-            string key;
             var configChanges = new Dictionary<ConfigUI, string>();
 
             message.Append(Resource_Labels.ConfigRS420_m_buttSaveConfig + Environment.NewLine + Environment.NewLine);
@@ -430,9 +428,8 @@ namespace PetReader_SW
                     }
                     else if (value.Trim() != x.Variable.Value.Trim())
                     {
-                        key = x.Variable.Name;
                         configChanges.Add(x, value);
-                        message.Append(key + " = " + value + Environment.NewLine);
+                        message.Append(x.Variable.Name + " = " + value + Environment.NewLine);
                     }
                 }
             }
@@ -478,7 +475,7 @@ namespace PetReader_SW
             if (!(sender is Button)) return;
             if (!(((Button)sender).Tag is IReaderReprogram)) return;
             update = (IReaderReprogram)((Button)sender).Tag;
-            var current_version = update.GetCurrentVersion();
+            update.GetCurrentVersion();
             // ModifierKeys must equal Shift exactly, so Shift with Ctrl held does not start
             // reprogramming.
             if (ModifierKeys == Keys.Shift)
@@ -491,7 +488,7 @@ namespace PetReader_SW
         /// The closed window stops following the active reader and its task messages. When no reader
         /// is active on close, the last good connection is tested again in the background.
         /// </summary>
-        private void f_FormClosed(object sender, FormClosedEventArgs e)
+        private void frmReaderSettings_FormClosed(object sender, FormClosedEventArgs e)
         {
             ReaderManager.Instance.ActiveDeviceChange -= Instance_ActiveDeviceChange;
             if (reader != null) reader.TaskMessage -= reader_TaskMessage;
@@ -533,10 +530,8 @@ namespace PetReader_SW
                 return;
             }
             var message = new StringBuilder();
-            var configTime = DateTime.Now;
 
             int changeCount = 0;
-            string key;
             var configChanges = new Dictionary<ConfigUI, string>();
 
             message.Append(Resource_Labels.ConfigRS420_m_buttSaveConfig + Environment.NewLine + Environment.NewLine);
@@ -555,9 +550,8 @@ namespace PetReader_SW
                     }
                     else if (value.Trim() != x.Variable.Value.Trim())
                     {
-                        key = x.Variable.Name;
                         configChanges.Add(x, value);
-                            message.Append(key + " = " + value + Environment.NewLine);
+                            message.Append(x.Variable.Name + " = " + value + Environment.NewLine);
                     }
                 }
             }
@@ -725,7 +719,7 @@ namespace PetReader_SW
             this.ShowIcon = false;
             this.ShowInTaskbar = false;
             this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.frmReaderSettings_FormClosing);
-            this.FormClosed += new System.Windows.Forms.FormClosedEventHandler(this.f_FormClosed);
+            this.FormClosed += new System.Windows.Forms.FormClosedEventHandler(this.frmReaderSettings_FormClosed);
             this.Load += new System.EventHandler(this.frmReaderSettings_Load);
             this.tableLayoutPanel1.ResumeLayout(false);
             this.tableLayoutPanel1.PerformLayout();

@@ -29,13 +29,13 @@ namespace PetReader_SW
         private IContainer components;
 
 
-        public frmSoftwareUpdate(SoftwareUpdater supdater, string info)
+        public frmSoftwareUpdate(SoftwareUpdater updater, string info)
         {
             //
             // Required for Windows Form Designer support
             //
             InitializeComponent();
-            updater = supdater;
+            this.updater = updater;
             lblCurrentVersion.Text = info;
             // These handlers may run on a thread other than the UI thread, so each one first
             // re-posts itself through BeginInvoke; Dispose removes them.
