@@ -72,43 +72,43 @@ namespace GarlaFen
     ///
     /// </value>
 
-    const int MASK_InitialCharacter = 0x00000007; ///< initial character AR#73596
+    const int MASK_InitialCharacter = 0x00000007; ///< initial character
     /// <summary>
     /// The record delimiter mask 0x98 covers bits 3, 4 and 7, which are not adjacent. Bits 5 and 6
     /// between them belong to MASK_TagTypeIdentifierStyle (0x60) and bits 0 to 2 to
     /// MASK_InitialCharacter, so the three masks share the low byte without overlapping.
     /// </summary>
-    const int MASK_RecordDelimiter = 0x00000098; ///< record delimiter character AR#73596
-    const int MASK_TagTypeIdentifierStyle = 0x00000060; ///< tag type identifier AR#73596
-    const int MASK_CountryCodeIsNumeric = 0x0000100; ///< country code numeric AR#73596
-    const int MASK_LeadingZero = 0x00000200; ///< leading zero AR#73596
-    const int MASK_RawFormat = 0x00000400; ///< sequential-converted AR#73596
-    const int MASK_SendCommandPrompt = 0x00000800; ///< command prompt AR#73596
-    const int MASK_SendDuplicatesNew = 0x00003000; ///< hide duplicate AR#73596
-    const int MASK_TransmitHexa = 0x00010000; ///< transmit format AR#73596
-    const int MASK_SendDuplicates = 0x00040000; ///< issue duplicate AR#73596
+    const int MASK_RecordDelimiter = 0x00000098; ///< record delimiter character
+    const int MASK_TagTypeIdentifierStyle = 0x00000060; ///< tag type identifier
+    const int MASK_CountryCodeIsNumeric = 0x0000100; ///< country code numeric
+    const int MASK_LeadingZero = 0x00000200; ///< leading zero
+    const int MASK_RawFormat = 0x00000400; ///< sequential-converted
+    const int MASK_SendCommandPrompt = 0x00000800; ///< command prompt
+    const int MASK_SendDuplicatesNew = 0x00003000; ///< hide duplicate
+    const int MASK_TransmitHexa = 0x00010000; ///< transmit format
+    const int MASK_SendDuplicates = 0x00040000; ///< issue duplicate
     /// <summary>
     /// Bits 14, 15, 17 and 20 to 23 of the 24 bits kept by IdCodeFormat belong to no mask here.
     /// They stay as loaded, and no single-field setter alters them.
     /// </summary>
-    const int MASK_TimeStamp = 0x00080000; ///< time stamp AR#73596
+    const int MASK_TimeStamp = 0x00080000; ///< time stamp
 
     /// <summary>
     /// Applies to m_iIdCodeMemorySetings, not to m_iIdCodeFormat, so it may reuse bit positions of
     /// the format masks above (here bits 4 to 7).
     /// </summary>
-    const int MASK_SearchDuplicates = 0x000000F0; ///< search duplicates AR#75256
+    const int MASK_SearchDuplicates = 0x000000F0; ///< search duplicates
 
     /// <summary>
     /// These five masks apply to m_iVariousSettings. The same numbers in m_iIdCodeFormat (0x04,
     /// 0x40, 0x80, 0x400) are unrelated fields there, so a mask must only be used with the word it
     /// belongs to.
     /// </summary>
-    const int MASK_PowerOnReading = 0x0000001; ///< AR#75352
-    const int MASK_BluetoothOn = 0x00000004; ///< AR#75352
-    const int MASK_BluetoothMasterMode = 0x000000040; ///< AR#75352
-    const int MASK_BluetoothPairing = 0x0000080; ///< AR#75352
-    const int MASK_ContinuousReading = 0x0000400; ///< AR#75352
+    const int MASK_PowerOnReading = 0x0000001;
+    const int MASK_BluetoothOn = 0x00000004;
+    const int MASK_BluetoothMasterMode = 0x000000040;
+    const int MASK_BluetoothPairing = 0x0000080;
+    const int MASK_ContinuousReading = 0x0000400;
 
     #endregion "Bit masks definition"
 
@@ -383,9 +383,9 @@ namespace GarlaFen
           lock (m_oLockIdCodeFormat)
           {
             if (value)
-              m_iIdCodeFormat |= 0x00000400;
+              m_iIdCodeFormat |= MASK_RawFormat;
             else
-              m_iIdCodeFormat &= ~0x00000400;
+              m_iIdCodeFormat &= ~MASK_RawFormat;
           }
           OnPropertyChanged("RawFormat");
         }
@@ -535,9 +535,7 @@ namespace GarlaFen
     {
       get
       {
-        // Compares with 1, which equals MASK_PowerOnReading, so this is the same single-bit test
-        // used by the other flags.
-        return (m_iVariousSettings & MASK_PowerOnReading) == 0x00000001;
+        return (m_iVariousSettings & MASK_PowerOnReading) == MASK_PowerOnReading;
       }
       set
       {

@@ -250,10 +250,8 @@ namespace GarlaFen
                 str = str.Trim();
                 // Regex verifies if it is a valid Bluetooth Address
                 var myRegex = new Regex("[0-9a-fA-F]{2}:[0-9a-fA-F]{2}:[0-9a-fA-F]{2}:[0-9a-fA-F]{2}:[0-9a-fA-F]{2}:[0-9a-fA-F]{2}");
-                // This Match result is unused; IsMatch below does the check. The pattern has no
-                // anchors, so any reply containing six colon-separated hex pairs is returned
-                // whole.
-                myRegex.Match(str);
+                // The pattern has no anchors, so any reply containing six colon-separated hex pairs
+                // is returned whole.
                 if (myRegex.IsMatch(str))
                 {
                     return str;

@@ -312,7 +312,7 @@ namespace GarlaFen
             get
             {
                 int total = 0;
-                int unread = 0;
+                int free = 0;
                 try
                 {
                     total = int.Parse(GetParam("l"));
@@ -320,18 +320,18 @@ namespace GarlaFen
                     // failure leaves it at 0 so it is tried again next time.
                     if (memory_capacity == 0)
                     {
-                        unread = int.Parse(GetParam("f"));
+                        free = int.Parse(GetParam("f"));
                     }
                 }
                 catch
                 {
                     total = 0;
-                    unread = 0;
+                    free = 0;
                 }
 
                 if (memory_capacity == 0)
                 {
-                    memory_capacity = total + unread;
+                    memory_capacity = total + free;
                 }
 
                 return string.Format("{0}/{1}", total, memory_capacity);

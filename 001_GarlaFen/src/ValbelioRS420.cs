@@ -311,31 +311,31 @@ namespace GarlaFen
 
         public bool GetClock(ref DateTime dt)
         {
-            string val;
+            string date;
 
-            if (!_connection.Command("get_date\r", 500, out val, 250))
+            if (!_connection.Command("get_date\r", 500, out date, 250))
             {
                 connection_error();
                 return false;
             }
 
-            string val2;
-            if (!_connection.Command("get_time\r", 500, out val2, 250))
+            string time;
+            if (!_connection.Command("get_time\r", 500, out time, 250))
             {
                 connection_error();
                 return false;
             }
 
-            val = val.Trim();
+            date = date.Trim();
             // The date reply must hold at least YYMMDD, six characters.
-            if (val.Length < 6)
+            if (date.Length < 6)
             {
                 return false;
             }
 
-            val2 = val2.Trim();
+            time = time.Trim();
             // The time reply must hold at least HHmmss, six characters.
-            if (val2.Length < 6)
+            if (time.Length < 6)
             {
                 return false;
             }
@@ -343,12 +343,12 @@ namespace GarlaFen
             // The two-digit year is read as 20YY; "240315" with "123045" gives 2024-03-15
             // 12:30:45.
             dt = new DateTime(
-                Int32.Parse("20" + val.Substring(0, 2)), // YYMMDD
-                Int32.Parse(val.Substring(2, 2)),
-                Int32.Parse(val.Substring(4, 2)),
-                Int32.Parse(val2.Substring(0, 2)), // HHmmss
-                Int32.Parse(val2.Substring(2, 2)),
-                Int32.Parse(val2.Substring(4, 2))
+                Int32.Parse("20" + date.Substring(0, 2)), // YYMMDD
+                Int32.Parse(date.Substring(2, 2)),
+                Int32.Parse(date.Substring(4, 2)),
+                Int32.Parse(time.Substring(0, 2)), // HHmmss
+                Int32.Parse(time.Substring(2, 2)),
+                Int32.Parse(time.Substring(4, 2))
             );
             return true;
         }
@@ -1033,7 +1033,6 @@ namespace GarlaFen
         public List<DataEntryList> GetDataEntryListHeaders()
         {
             List<DataEntryList> l = new List<DataEntryList>();
-            DataEntryList LastItem;
 
             string s;
             //This Gets the headers for all data entry lists on the reader
@@ -1058,26 +1057,25 @@ namespace GarlaFen
                 if (it.Length >= 4)
                 {
                     //Confirm that everything was valid
-                    //sttrim length is not 0
-                    //shorterm is not 0
-                    string sttrim = it[1];
+                    //name length is not 0
+                    //short_name is not 0
+                    string name = it[1];
                     // An empty name or short name rejects the whole reply, not just that line.
-                    if (sttrim.Length > 0)
+                    if (name.Length > 0)
                     {
-                        sttrim = sttrim.Trim(new char[] { '"' });
+                        name = name.Trim(new char[] { '"' });
                     }
                     else
                         return null;
-                    string shortterm = it[2];
-                    if (shortterm.Length > 0)
+                    string short_name = it[2];
+                    if (short_name.Length > 0)
                     {
-                        shortterm = shortterm.Trim(new char[] { '"' });
+                        short_name = short_name.Trim(new char[] { '"' });
                     }
                     else
                         return null;
 
-                    LastItem = new DataEntryList(int.Parse(it[0]), sttrim, shortterm, it[3].Equals("1"));
-                    l.Add(LastItem);
+                    l.Add(new DataEntryList(int.Parse(it[0]), name, short_name, it[3].Equals("1")));
                 }
             }
 
