@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using PetReader_SW;
 using PetReader_SW.Properties;
@@ -66,6 +67,29 @@ namespace Tests
 				Publish("0.9.0");
 				Assert.Equal("", CheckFromMainWindow(out downloaded));
 				Assert.Null(downloaded);
+			}
+			finally
+			{
+				Directory.Delete(firmware, true);
+			}
+		}
+
+		// J7: a check that ends before its window is shown changes no control until the window's own thread applies its result.
+		[Fact]
+		public void J7_CheckEndedBeforeShowIsAppliedOnTheWindowThread()
+		{
+			try
+			{
+				Publish("9.0.0");
+				using (frmSoftwareUpdate form = new frmSoftwareUpdate(new SoftwareUpdater("PetReaderSW", "1.0.0", Comparer<string>.Default), ""))
+				{
+					((System.Threading.Thread)typeof(frmSoftwareUpdate).GetField("work_thread", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form)).Join();
+					Button ok = AppTests.Find<Button>(form, "okButton");
+					Assert.False(ok.Enabled);
+					form.Show();
+					AppTests.WaitFor(() => ok.Enabled);
+					Assert.Equal("Notes of 9.0.0", AppTests.Find<RichTextBox>(form, "release_notes").Text);
+				}
 			}
 			finally
 			{

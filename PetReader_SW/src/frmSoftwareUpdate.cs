@@ -1,7 +1,8 @@
 /*
  * Checks a server for a newer version on a background thread, then shows the result, the release
- * notes and an install button in this window. The constructor subscribes to the shared
- * SoftwareUpdater's Progress and DownloadComplete events and starts the check at once.
+ * notes and an install button in this window. The constructor creates the window's handle,
+ * subscribes to the shared SoftwareUpdater's Progress and DownloadComplete events and starts the
+ * check at once.
  * Worker-thread results and updater events all pass through BeginInvoke before they touch any
  * control. The check stores the update it found, and the install click later reads it to start the
  * download. A successful download is passed on to subscribers through UpdateDownloaded.
@@ -41,6 +42,9 @@ namespace PetReader_SW
             // re-posts itself through BeginInvoke; Dispose removes them.
             updater.Progress += updater_Progress;
             updater.DownloadComplete += updater_DownloadComplete;
+            // A check may end before ShowDialog shows the window: with the handle made here,
+            // InvokeRequired is true on the check's thread and its result is posted to this one.
+            CreateHandle();
             start_update_check();
         }
 
